@@ -1,0 +1,7 @@
+namespace IEULite
+{
+    public class MultiPresenterSDK : IEULiteSDK
+    {
+		MultiPresenterSDK() {}
+	}
+}
