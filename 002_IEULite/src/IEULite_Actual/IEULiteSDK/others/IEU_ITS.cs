@@ -355,7 +355,7 @@ namespace IEULite
                 if ( IEU_ITS.itsDelegate != null )
                 {
                     ITS_DelegateCallWithPrepareStatus method = new ITS_DelegateCallWithPrepareStatus ( IEU_ITS.itsDelegate.didEndPrepareAllDevices );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         getPrepareStatusFromStrPrepareStatus ( strPrepareStatus ),
                     } );
@@ -369,7 +369,7 @@ namespace IEULite
                 if ( IEU_ITS.itsDelegate != null )
                 {
                     ITS_DelegateCallWithStatus method = new ITS_DelegateCallWithStatus ( IEU_ITS.itsDelegate.didInterrupted );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         status
                     } );
@@ -383,7 +383,7 @@ namespace IEULite
                 if ( IEU_ITS.itsDelegate != null )
                 {
                     ITS_DelegateCallWithStatus method = new ITS_DelegateCallWithStatus ( IEU_ITS.itsDelegate.didPowerOnDevices );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         status
                     } );
@@ -397,7 +397,7 @@ namespace IEULite
                 if ( IEU_ITS.itsDelegate != null )
                 {
                     ITS_DelegateCallWithStatus method = new ITS_DelegateCallWithStatus ( IEU_ITS.itsDelegate.didAllDevicesRunningAll );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         status
                     } );
@@ -409,7 +409,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDevicesPowerOff );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -420,7 +420,7 @@ namespace IEULite
             notifyJoined = ( Int32 index ) => {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDeviceJoined );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -431,7 +431,7 @@ namespace IEULite
             notifySuspended = ( Int32 index ) => {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDeviceSuspended );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -442,7 +442,7 @@ namespace IEULite
             notifyResumed = ( Int32 index ) => {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDeviceResumed );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -453,7 +453,7 @@ namespace IEULite
             notifyResumed1st = ( Int32 index ) => {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDeviceResumed1st );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -466,7 +466,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDeviceDisconnected );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -478,7 +478,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDeviceDisconnectedAll );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -490,7 +490,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didLostAllDevices );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -502,7 +502,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didDisplayChanged );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -514,7 +514,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didViewChanged );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -526,7 +526,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithPjIndex method = new ITS_DelegateCallWithPjIndex ( IEU_ITS.itsDelegate.didCapsChanged );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         index
                     } );
@@ -538,7 +538,7 @@ namespace IEULite
             {
                 if ( IEU_ITS.itsDelegate != null ) {
                     ITS_DelegateCallWithQuality method = new ITS_DelegateCallWithQuality ( IEU_ITS.itsDelegate.didChangedConnectionQuality );
-                    IAsyncResult ar = IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
+                    IEULiteSDK.sharedSDK ().beginInvoke ( method, new object[]
                     {
                         quality
                     } );

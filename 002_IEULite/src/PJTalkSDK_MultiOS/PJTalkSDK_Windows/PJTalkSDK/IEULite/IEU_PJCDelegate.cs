@@ -1,0 +1,7 @@
+namespace IEULite
+{
+    public interface IEU_PJCDelegate
+    {
+        bool didReceivePjcResult(IEU_PJCResult result);
+    }
+}
