@@ -6,7 +6,6 @@
 #include "standin.h"
 
 #include <arpa/inet.h>
-#include <dlfcn.h>
 #include <ifaddrs.h>
 #include <linux/netlink.h>
 #include <linux/rtnetlink.h>
@@ -16,6 +15,8 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/socket.h>
+#include <sys/stat.h>
+#include <time.h>
 #include <unistd.h>
 
 standin_device standin_devices[STANDIN_MAX_DEVICES];
@@ -55,21 +56,29 @@ const char *standin_status_key(int status)
     return (status >= 0 && status <= STANDIN_STS_SRC_SIG) ? status_keys[status] : status_keys[0];
 }
 
-static void load_devices(void)
+/* (Re)loads the device file when its path or modification time changed since the last load. */
+void standin_load(void)
 {
+    static char loaded[4096];
+    static time_t loaded_mtime;
     char path[4096], line[512];
     const char *env = getenv("IEULITE_STANDIN_DEVICES");
-    Dl_info info;
+    struct stat st;
 
     if (env && *env) {
         snprintf(path, sizeof path, "%s", env);
-    } else if (dladdr((void *)load_devices, &info) && info.dli_fname) {
-        snprintf(path, sizeof path, "%s", info.dli_fname);
+    } else {
+        snprintf(path, sizeof path, "%s", __FILE__);
         char *dir_end = strrchr(path, '/');
         strcpy(dir_end ? dir_end + 1 : path, "devices.txt");
-    } else {
-        snprintf(path, sizeof path, "devices.txt");
     }
+    time_t mtime = stat(path, &st) == 0 ? st.st_mtime : 0;
+    if (strcmp(path, loaded) == 0 && mtime == loaded_mtime) {
+        return;
+    }
+    snprintf(loaded, sizeof loaded, "%s", path);
+    loaded_mtime = mtime;
+    standin_device_count = 0;
     FILE *f = fopen(path, "r");
     if (!f) {
         fprintf(stderr, "IEULiteSDKBase stand-in: no device file %s\n", path);
@@ -134,10 +143,45 @@ int standin_is_wireless(const char *ifname)
 /* ---- event thread ---- */
 
 static pthread_mutex_t qlock = PTHREAD_MUTEX_INITIALIZER;
-static pthread_cond_t qcond = PTHREAD_COND_INITIALIZER;
-static standin_ev *qhead, *qtail;
-static unsigned long posted, done;
+static pthread_cond_t qcond;
+static standin_ev *qhead, *qtail, *later;   /* later: delayed closures by due time (a run's ->due) */
+static int busy;
 static pthread_t evthread;
+
+static long long now_ms(void)
+{
+    struct timespec t;
+    clock_gettime(CLOCK_MONOTONIC, &t);
+    return t.tv_sec * 1000LL + t.tv_nsec / 1000000;
+}
+
+/* qlock held */
+static void enqueue(standin_ev *ev)
+{
+    ev->next = NULL;
+    if (qtail) {
+        qtail->next = ev;
+    } else {
+        qhead = ev;
+    }
+    qtail = ev;
+    pthread_cond_broadcast(&qcond);
+}
+
+/* qlock held: moves the delayed closures that are due (or, with fn, all of that run function) */
+static void move_due(void (*fn)(standin_ev *ev))
+{
+    long long now = now_ms();
+    for (standin_ev **p = &later; *p;) {
+        standin_ev *ev = *p;
+        if (fn ? ev->run == fn : ev->due <= now) {
+            *p = ev->next;
+            enqueue(ev);
+        } else {
+            p = &ev->next;
+        }
+    }
+}
 
 static standin_ev *pop(void)
 {
@@ -159,30 +203,43 @@ static void run(standin_ev *ev)
     }
     free(ev->data);
     free(ev);
-    pthread_mutex_lock(&qlock);
-    done++;
-    pthread_cond_broadcast(&qcond);
-    pthread_mutex_unlock(&qlock);
 }
 
 static void *event_loop(void *arg)
 {
     (void)arg;
+    pthread_mutex_lock(&qlock);
     for (;;) {
-        pthread_mutex_lock(&qlock);
-        while (!qhead) {
-            pthread_cond_wait(&qcond, &qlock);
-        }
+        move_due(NULL);
         standin_ev *ev = pop();
+        if (!ev) {
+            busy = 0;
+            pthread_cond_broadcast(&qcond);
+            if (later) {
+                struct timespec t = { later->due / 1000, later->due % 1000 * 1000000 };
+                pthread_cond_timedwait(&qcond, &qlock, &t);
+            } else {
+                pthread_cond_wait(&qcond, &qlock);
+            }
+            continue;
+        }
+        busy = 1;
         pthread_mutex_unlock(&qlock);
         run(ev);
+        pthread_mutex_lock(&qlock);
     }
     return NULL;
 }
 
 static void start_once(void)
 {
-    load_devices();
+    pthread_condattr_t attr;
+    pthread_condattr_init(&attr);
+    pthread_condattr_setclock(&attr, CLOCK_MONOTONIC);
+    pthread_cond_init(&qcond, &attr);
+    standin_lock();
+    standin_load();
+    standin_unlock();
     pthread_create(&evthread, NULL, event_loop, NULL);
     pthread_detach(evthread);
 }
@@ -203,13 +260,21 @@ void standin_post(standin_ev *ev)
 {
     standin_start();
     pthread_mutex_lock(&qlock);
-    if (qtail) {
-        qtail->next = ev;
-    } else {
-        qhead = ev;
+    enqueue(ev);
+    pthread_mutex_unlock(&qlock);
+}
+
+void standin_post_later(standin_ev *ev, int ms)
+{
+    standin_start();
+    pthread_mutex_lock(&qlock);
+    ev->due = now_ms() + ms;
+    standin_ev **p = &later;
+    while (*p && (*p)->due <= ev->due) {
+        p = &(*p)->next;
     }
-    qtail = ev;
-    posted++;
+    ev->next = *p;
+    *p = ev;
     pthread_cond_broadcast(&qcond);
     pthread_mutex_unlock(&qlock);
 }
@@ -221,6 +286,14 @@ void standin_post_args(void (*fn)(standin_ev *ev), intptr_t a0, intptr_t a1, con
     ev->a[1] = a1;
     ev->s[0] = standin_strdup(s0);
     standin_post(ev);
+}
+
+void standin_due_now(void (*fn)(standin_ev *ev))
+{
+    standin_start();
+    pthread_mutex_lock(&qlock);
+    move_due(fn);
+    pthread_mutex_unlock(&qlock);
 }
 
 void standin_flush(void)
@@ -235,8 +308,7 @@ void standin_flush(void)
             pthread_mutex_lock(&qlock);
         }
     } else {
-        unsigned long target = posted;
-        while (done < target) {
+        while (qhead || busy) {
             pthread_cond_wait(&qcond, &qlock);
         }
     }

@@ -5,9 +5,10 @@
  * device that answers (status other than not_found); range those of them inside the range; unicast,
  * selected, favourites, history and connection list look up each IP they are given (the last three
  * ask C# for their IPs through the count/ip callbacks) and report the device at that IP whatever
- * its status. Each accepted search is one closure on the event thread: start, finds, finish.
- * Stop (and release) make the searches posted so far find nothing more and emit their finishes
- * before returning.
+ * its status. Each accepted search is one closure on the event thread - start, then its finds - and
+ * finishes SEARCH_MS later, as a real search waits for late answers (so searches started together
+ * overlap). Stop (and release) make the searches posted so far find nothing more and emit their
+ * finishes before returning.
  */
 #include "standin.h"
 
@@ -38,9 +39,22 @@ typedef struct callbacks {
 static callbacks cb;
 static intptr_t stops;      /* a search posted before the latest stop finds nothing more */
 
+#define SEARCH_MS 300
+
 enum { BY_SCAN, BY_IPS, BY_FAVORITES, BY_HISTORY, BY_CONNECTION_LIST };
 
 static const uint8_t pin_key[4] = { 'I', 'E', 'U', 'S' };
+
+static void search_finished(standin_ev *ev)
+{
+    (void)ev;
+    standin_lock();
+    notify_fn finish = cb.finish;
+    standin_unlock();
+    if (finish) {
+        finish();
+    }
+}
 
 /* Closure: a[0] kind, a[1] stops when posted, a[2..3] range (host order, scans), data the IPs
    (char[16] each, a[2] of them) of BY_IPS. */
@@ -98,13 +112,20 @@ static void run_search(standin_ev *ev)
                 NULL, 0, d.caps, (uint32_t)d.type, d.lan, d.has_pin ? secure : NULL, d.has_pin ? 4 : 0);
         }
     }
-    c.finish();
+    standin_lock();
+    if (ev->a[1] == stops) {
+        standin_post_later(standin_event(search_finished), SEARCH_MS);
+    } else {
+        standin_post(standin_event(search_finished));
+    }
+    standin_unlock();
 }
 
 /* Accepts a search once setCallback has come and a NIC is named: posts it, returns 1; else 0. */
 static int post_search(const char *nic, int kind, uint32_t lo, uint32_t hi, const char *const *ips, int n)
 {
     standin_lock();
+    standin_load();
     int ready = cb.start != NULL && nic != NULL;
     intptr_t posted_at = stops;
     standin_unlock();
@@ -146,6 +167,7 @@ int IEU_SearchDev_stopSearchDeviceLowLevel(void)
 {
     standin_lock();
     stops++;
+    standin_due_now(search_finished);
     int ready = cb.start != NULL;
     standin_unlock();
     standin_flush();

@@ -16,8 +16,10 @@
  * struct. IEULiteSDK_isEnable always returns 0: the licence check stays in force.
  *
  * Device file: path from the environment variable IEULITE_STANDIN_DEVICES, else devices.txt beside
- * this library (the build copies stubs/IEULiteSDKBase/devices.txt there). Read once, by the first
- * standin_start(). One device per line, fields separated by blanks, '#' starts a comment line:
+ * the sources (the directory of core.c's __FILE__: compile with absolute source paths). Read by
+ * standin_start() and read again by standin_load() (each search start) when the path or the file's
+ * modification time changed: a new file gives fresh devices and state. One device per line, fields
+ * separated by blanks, '#' starts a comment line:
  *
  *   IP  MAC  TYPE  WxH  STATUS  CAPS  LAN  PIN  NAME...
  *
@@ -101,12 +103,15 @@ typedef struct standin_device {
     int conn_info_shown;
 } standin_device;
 
-/* Device table, filled by standin_start(); entries never move. Read/write with the lock held. */
+/* Device table, filled by standin_load(); entries never move, but a reload refills them: keep a
+   device's IP, not its pointer, across calls. Read/write with the lock held. */
 extern standin_device standin_devices[STANDIN_MAX_DEVICES];
 extern int standin_device_count;
 
 /* Starts the stand-in once (loads the device file, starts the event thread). Every *_init calls it. */
 void standin_start(void);
+/* Reloads the device file if it changed (see above). Lock held. */
+void standin_load(void);
 
 /* The global lock (not recursive) */
 void standin_lock(void);
@@ -123,9 +128,12 @@ int standin_is_wireless(const char *ifname);
  * Event thread. Make a closure with standin_event(run), fill a[] and s[]/data, then standin_post()
  * it (allowed with or without the lock held). The thread runs closures one at a time in posting
  * order without holding the lock, then frees s[] and data (malloc'd, owned by the closure) and the
- * closure. standin_flush() returns once everything posted before it has run (called on the event
- * thread it runs the pending closures itself). Never flush while holding the lock, nor from code
- * the event thread waits for (C# callbacks only BeginInvoke, so C# calling in is fine).
+ * closure. standin_post_later() queues it ms milliseconds from now (for what takes time on a real
+ * device, e.g. a search's finish); standin_due_now(run) queues at once every delayed closure with
+ * that run function (stop/cancel paths). standin_flush() returns once the queue is empty and the
+ * thread idle (delayed closures don't count; called on the event thread it runs the queue itself).
+ * Never flush while holding the lock, nor from code the event thread waits for (C# callbacks only
+ * BeginInvoke, so C# calling in is fine).
  */
 typedef struct standin_ev standin_ev;
 struct standin_ev {
@@ -133,10 +141,13 @@ struct standin_ev {
     intptr_t a[4];
     char *s[3];
     void *data;
+    long long due;
     standin_ev *next;
 };
 standin_ev *standin_event(void (*run)(standin_ev *ev));
 void standin_post(standin_ev *ev);
+void standin_post_later(standin_ev *ev, int ms);
+void standin_due_now(void (*run)(standin_ev *ev));
 /* Shorthand: closure with a[0], a[1] and a copy of s0 (may be NULL), posted */
 void standin_post_args(void (*run)(standin_ev *ev), intptr_t a0, intptr_t a1, const char *s0);
 void standin_flush(void);
