@@ -93,7 +93,7 @@ static void run_search(standin_ev *ev)
         if (ev->a[1] == stops) {
             if (kind != BY_SCAN) {
                 p = standin_find(ips[i]);
-            } else if (standin_devices[i].status != STANDIN_STS_NOT_FOUND &&
+            } else if (i < standin_device_count && standin_devices[i].status != STANDIN_STS_NOT_FOUND &&
                        inet_pton(AF_INET, standin_devices[i].ip, &a) == 1 &&
                        ntohl(a.s_addr) >= (uint32_t)ev->a[2] && ntohl(a.s_addr) <= (uint32_t)ev->a[3]) {
                 p = &standin_devices[i];
