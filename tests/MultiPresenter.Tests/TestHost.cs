@@ -26,7 +26,7 @@ namespace MultiPresenter.Tests
                 return;
             }
             form = new Form();
-            form.CreateControl();
+            IntPtr handle = form.Handle; // BeginInvoke needs it; CreateControl makes none for a hidden form
             LicenceAccepted = IEULiteSDK.sharedSDK().startup(form);
             IEU_SearchDev.sharedSearchDevice().startup();
             IEU_PJC.sharedPJC().startup();
