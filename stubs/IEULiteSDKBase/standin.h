@@ -9,10 +9,10 @@
  *
  * Files: core.c (table, lock, event thread, handles, SDK/preferences/NICs/sleep exports),
  * search.c (IEU_SearchDev_*), its_pjc.c (IEU_ITS_* / IEU_PJC_*), wifi_connlist.c
- * (connection list, Wi-Fi / easy connection).
+ * (connection list, Wi-Fi / easy connection). Each includes standin.h first (it sets _GNU_SOURCE).
  *
  * Signatures: [DllImport] is Cdecl; callbacks are UnmanagedFunctionPointer(StdCall), the same as
- * cdecl on x86_64 Linux. LPStr is a UTF-8 char*, LPWStr a uint16_t*, a Guid by value a 16-byte
+ * cdecl on 64-bit Linux. LPStr is a UTF-8 char*, LPWStr a uint16_t*, a Guid by value a 16-byte
  * struct. IEULiteSDK_isEnable always returns 0: the licence check stays in force.
  *
  * Device file: path from the environment variable IEULITE_STANDIN_DEVICES, else devices.txt beside
