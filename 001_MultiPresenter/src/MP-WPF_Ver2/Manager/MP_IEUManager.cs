@@ -746,31 +746,29 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
                 OnDidEndPrepareAllDevices();
                 IEU_Device[] sets = IEU_ITS.sharedITS().projectors;
                 switch (prepareStatus) {
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_MultiConTimeout:
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_ERR_NOT_READY_CONNECTING:
                             OnDidConnectionFailed((int)(prepareStatus),sets);
                             goto default;
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_NotReady:
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_ERR_CANNOT_CONNECT:
                             OnDidConnectionFailed((int)(prepareStatus),sets);
                             goto default;
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_ProjectorBusy:
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_ERR_USB_STANDBY:
                             OnDidConnectionFailed((int)(prepareStatus),sets);
                             goto default;
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_UnknownVersion:
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_REQUIRE_PASSWORD:
                             OnDidConnectionFailed((int)(prepareStatus),sets);
                             goto default;
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_UnsupportVersion:
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_CANCELLED_CONNECTING:
                             goto default;
                     
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_Success:
-                            goto default;
-                      case    IEU_ITS.ITS_PrepareStatus.IEU_Pre_DiffNetwork:
+                      case    IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_ALT_SOME_FAILED:
                             OnDidConnectionFailed((int)(prepareStatus),sets);
-                            goto case IEU_ITS.ITS_PrepareStatus.IEU_Pre_ConnectingProgress;
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_IpAddrConflict:
+                            goto case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_SUCCESS;
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_FATAL:
                             OnDidConnectionFailed((int)(prepareStatus),sets);
                             goto default;
                     
-                    case IEU_ITS.ITS_PrepareStatus.IEU_Pre_ConnectingProgress:
+                    case IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_SUCCESS:
                         if (IEU_ITS.sharedITS().connectToAllProjectors()){
                             ConnectionQuality = 10;
                             OnDidStartConnectionToAllProjectors();
@@ -846,32 +844,19 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
                 if (result.errorId == 1) {
                 switch (result.functionId)
                 {
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_MuteOn:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_MuteOff:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_FreezeOn:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_FreezeOff:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_InterruptOn:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_InterruptOff:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_BlackOn:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_BlackOff:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_ChangeWully1:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_ChangeWully2:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_AudioIgnored:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_AudioChanged:
-                        break;
-                      case IEU_PJCResult.FuncId.IEU_PJC_SEND_Volume:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_VolumeUp:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_VolumeDown:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_VolumeMuteOn:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_VolumeMuteOff:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_Volume2:
+                      case IEU_PJCResult.FuncId.PJC_FNC_SET_VOLUME:
+                    case IEU_PJCResult.FuncId.PJC_FNC_INC_VOLUME:
+                    case IEU_PJCResult.FuncId.PJC_FNC_DEC_VOLUME:
+                    case IEU_PJCResult.FuncId.PJC_FNC_MUTE_SOUND:
+                    case IEU_PJCResult.FuncId.PJC_FNC_RESUME_SOUND:
+                    case IEU_PJCResult.FuncId.PJC_FNC_GET_VOLUME:
                         OnNeedUpdateSoundUI();
                         break;
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_SourceType:
+                    case IEU_PJCResult.FuncId.PJC_FNC_CHG_SRC:
                         OnNeedUpdateSourcesList();
                         break;
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_MasterChanged:
-                    case IEU_PJCResult.FuncId.IEU_PJC_SEND_ViewingChanged:
+                    case IEU_PJCResult.FuncId.PJC_FNC_GET_ALL_INFO_MULTI:
+                    case IEU_PJCResult.FuncId.PJC_FNC_GET_ALL_INFO_ALL_PJ:
                         OnNeedUpdateDevicesList();
                         OnNeedUpdateSourcesList();
                         OnNeedUpdateSoundUI();
