@@ -54,6 +54,7 @@ namespace MultiPresenter.Util
         {
             SWP_NOSIZE = 0x0001,
             SWP_NOMOVE = 0x0002,
+            SWP_NOACTIVATE = 0x0010,
         }
 
         [DllImport("user32.dll")]
@@ -85,5 +86,6 @@ namespace MultiPresenter.Util
     static class HWND
     {
         public static readonly IntPtr TopMost = new IntPtr(-1);
+        public static readonly IntPtr NoTopMost = new IntPtr(-2);
     }
 }

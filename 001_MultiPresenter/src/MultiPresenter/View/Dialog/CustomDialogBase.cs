@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace MultiPresenter.View.Dialog
 {
@@ -8,6 +9,22 @@ namespace MultiPresenter.View.Dialog
         {
             CanMove = true;
             Loaded += CustomDialogBase_Loaded;
+            // 枠はApp.xamlのスタイル
+            SetResourceReference(StyleProperty, typeof(CustomDialogBase));
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            ((Button)GetTemplateChild("btnClose")).Click += (sender, e) => OnClose();
+            ((Button)GetTemplateChild("btnUIGuide")).Click += (sender, e) => ((App)Application.Current).ShowUIGuideButtonClicked();
+            ((FrameworkElement)GetTemplateChild("panelTitle")).MouseLeftButtonDown += (sender, e) =>
+            {
+                if (CanMove)
+                {
+                    DragMove();
+                }
+            };
         }
 
         void CustomDialogBase_Loaded(object sender, RoutedEventArgs e)
