@@ -435,7 +435,7 @@ namespace MultiPresenter.View
             {
                 var typeString = MultiPresenter.Properties.Resources.IDS_DEVICE_TYPE_TARGET_DEVICE;
 
-                var notFoundSome = args.ErrorCode == (int)IEU_ERROR.NO_EXIST;
+                var notFoundSome = args.ErrorCode == (int)IEU_ITS.ITS_PrepareStatus.ITS_PREPARE_STATUS_ALT_SOME_FAILED;
                 if (notFoundSome)
                 {
                     typeString = MultiPresenter.Properties.Resources.IDS_DEVICE_TYPE_SOME_TARGET_DEVICES;
@@ -526,7 +526,7 @@ namespace MultiPresenter.View
             }
             var dialog = BuildMessageDialog(message, false, MultiPresenter.Properties.Resources.IDS_RECONNECT);
             dialog.ShowDialog();
-            if (dialog.Result == OKCancelDialogResult.OK)
+            if (dialog.Result == Dialog.OKCancelDialog.eResult.Ok)
             {
                 this.mIsReconnection = true;
                 if (IEU_EasyConnection.sharedEasyConnection().isAvailableToReconnectNetwork)
@@ -694,7 +694,7 @@ namespace MultiPresenter.View
             {
                 btnBecomePresenter.IsEnabled = false;
             }
-            else if (manager.BecomePresenterState == MP_IEUManager.MP_UI_STATE.HIDE)
+            else if (manager.BecomePresenterState == MP_IEUManager.MP_UI_STATE.NONE)
             {
                 btnBecomePresenter.Visibility = Visibility.Collapsed;
             }
@@ -869,14 +869,14 @@ namespace MultiPresenter.View
                 var state = manager.ConnectionState;
                 switch (state)
                 {
-                    case IEU_ITS.CONNECTION_STATE.CONNECTION_IDLE:
+                    case IEU_ITS.CONNECTION_STATE.ITS_CONNECTION_STATE_DISCONNECTED:
                         imageSignalLevel.Visibility = Visibility.Collapsed;
                         break;
-                    case IEU_ITS.CONNECTION_STATE.CONNECTION_WIRED:
+                    case IEU_ITS.CONNECTION_STATE.ITS_CONNECTION_STATE_WIRED:
                         imageSignalLevel.Visibility = Visibility.Visible;
                         imageSignalLevel.Style = Resources[hasQualityError ? "MainMenuImageWiredTerable" : "MainMenuImageWired"] as Style;
                         break;
-                    case IEU_ITS.CONNECTION_STATE.CONNECTION_WIRELESS:
+                    case IEU_ITS.CONNECTION_STATE.ITS_CONNECTION_STATE_WIRELESS:
                         string styleKey;
                         if (signalLevel < 25)
                         {
@@ -903,7 +903,7 @@ namespace MultiPresenter.View
                 if (manager.IsConnected)
                 {
                     string text = "";
-                    if (manager.ConnectionState == IEU_ITS.CONNECTION_STATE.CONNECTION_WIRELESS)
+                    if (manager.ConnectionState == IEU_ITS.CONNECTION_STATE.ITS_CONNECTION_STATE_WIRELESS)
                     {
                         text += String.Format(MultiPresenter.Properties.Resources.IDS_RADIO_STRENGTH + " : {0}%\r\n", signalLevel);
                     }
@@ -1172,7 +1172,7 @@ namespace MultiPresenter.View
                 {
                     foreach (var device in manager.ConnectedDevices)
                     {
-                        if (device.isEnabledCapability(IEU_DeviceCapability.IEU_CAPABILITY_CAN_POWER_OFF))
+                        if (device.isEnabledCapability(IEU_DeviceCapability.POWEROFF))
                         {
                             device.send_PowerOff();
                         }
