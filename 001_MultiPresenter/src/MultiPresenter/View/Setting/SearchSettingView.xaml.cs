@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using MultiPresenter.Infrastructure;
 using MultiPresenter.Manager;
 
 namespace MultiPresenter.View.Setting

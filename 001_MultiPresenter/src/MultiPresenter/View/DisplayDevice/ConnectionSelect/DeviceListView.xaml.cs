@@ -28,7 +28,7 @@ namespace MultiPresenter.View.DisplayDevice.ConnectionSelect
                 this.Loaded += (s, arg) =>
                 {
                     vm.LoadedCommand.Execute(this);
-                    if (vm.ListType == SelectDeviceListViewModel.eListType.PC)
+                    if (vm.ListType == SelectDeviceListViewModel.eListType.NormalSelect)
                     {
                         ((App)App.Current).ShowUIGuide(App.GuideType.SELECT_DEVICE, false);
                         ((App)App.Current).ShowUIGuideEvent += SelectDeviceListViewModel_ShowUIGuideEvent;

@@ -4,7 +4,6 @@ using IEULite;
 using MultiPresenter.View.Dialog;
 using MultiPresenter.View;
 using MultiPresenter.View.DisplayDevice.ConnectionSelect;
-using MultiPresenter.Model.DisplayDevice;
 using System.Windows;
 using System.Windows.Input;
 using MultiPresenter.Manager;
