@@ -7,7 +7,7 @@ namespace MultiPresenter.Tests
 {
     public class SearchTests
     {
-        static bool Search(Action start)
+        internal static bool Search(Action start)
         {
             bool finished = false;
             EventHandler handler = (sender, e) => finished = true;
