@@ -3,9 +3,14 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using IEULite;
+using MultiPresenter.Manager;
+using MultiPresenter.View;
+using MultiPresenter.View.CustomPopup;
+using MultiPresenter.View.DisplayDevice;
 
 namespace MultiPresenter
 {
@@ -63,6 +68,23 @@ namespace MultiPresenter
                 Shutdown();
                 return;
             }
+            ReceiveConnectionLists();
+
+            new SplashWindow().Show();
+        }
+
+        /// <summary>後から起動されたアプリの接続リストをMainWindowに渡す</summary>
+        private async void ReceiveConnectionLists()
+        {
+            while (true)
+            {
+                using (var pipe = new NamedPipeServerStream(PipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                {
+                    await Task.Factory.FromAsync(pipe.BeginWaitForConnection, pipe.EndWaitForConnection, null);
+                    string fileName = await new StreamReader(pipe).ReadToEndAsync();
+                    (MainWindow as View.MainWindow)?.MessageReceived(fileName);
+                }
+            }
         }
 
         public void ConnectToDevices(IEU_Device[] devices)
@@ -73,6 +95,12 @@ namespace MultiPresenter
         public void OnKeyDown(KeyEventArgs e)
         {
             AppKeyDown?.Invoke(this, e);
+        }
+
+        /// <summary>各UIのマウス左クリック処理（UI案内を閉じる）</summary>
+        public void Element_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            HideUIGuide();
         }
 
         #region - UI Guide -
@@ -86,6 +114,66 @@ namespace MultiPresenter
             ShowUIGuideEvent?.Invoke(this, EventArgs.Empty);
         }
 
+        /// <summary>UI案内を表示する（未表示または強制の場合）</summary>
+        public void ShowUIGuide(GuideType guideType, bool force)
+        {
+            var preference = PreferenceManager.SharedPreference();
+            // IPアドレスの案内はダイアログ自身が表示して記録する
+            if (guideType == GuideType.IP_ADDRESS || (!force && preference.IsShowedUIGuide(guideType)))
+            {
+                return;
+            }
+            var mainWindow = MainWindow as View.MainWindow;
+            if (mainWindow == null)
+            {
+                return;
+            }
+            preference.SetShowedUIGuide(guideType, true);
+            preference.Save();
+
+            if (guideType == GuideType.MENU)
+            {
+                mainWindow.ShowUIGuide();
+                return;
+            }
+            var view = FindConnectionView(mainWindow);
+            if (view == null)
+            {
+                return;
+            }
+            var pinCode = guideType == GuideType.PIN_CODE;
+            view.popupPinCode1.IsOpen = pinCode;
+            view.popupPinCode2.IsOpen = pinCode;
+            view.popupSelectDevice1.IsOpen = !pinCode;
+            view.popupSelectDevice2.IsOpen = !pinCode;
+        }
+
+        public void HideUIGuide()
+        {
+            var mainWindow = MainWindow as View.MainWindow;
+            if (mainWindow == null)
+            {
+                return;
+            }
+            mainWindow.HideUIGuide();
+
+            var view = FindConnectionView(mainWindow);
+            if (view == null)
+            {
+                return;
+            }
+            view.popupPinCode1.IsOpen = false;
+            view.popupPinCode2.IsOpen = false;
+            view.popupSelectDevice1.IsOpen = false;
+            view.popupSelectDevice2.IsOpen = false;
+        }
+
+        /// <summary>接続ポップアップに表示中のConnectionView</summary>
+        private ConnectionView FindConnectionView(View.MainWindow mainWindow)
+        {
+            var view = (mainWindow.ContentPopup?.Child as PopupOuter)?.Placeholder.Children.OfType<DisplayDeviceView>().FirstOrDefault();
+            return view?.ContentHolder.Child as ConnectionView;
+        }
         #endregion
     }
 }
