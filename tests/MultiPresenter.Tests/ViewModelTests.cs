@@ -15,7 +15,7 @@ namespace MultiPresenter.Tests
     public class ViewModelTests
     {
         // Job 5: the PIN tab's keypad shows each digit, clears and deletes; the fourth digit starts the
-        // check, which goes on to a dialog (WPF, not loadable under Mono).
+        // check (InputPINCodeDidEnd), which goes on to a dialog (WPF: its types fail to load under Mono).
         [Fact]
         public void PinKeypadEntersClearsDeletesAndChecksTheFourthDigit()
         {
@@ -36,7 +36,7 @@ namespace MultiPresenter.Tests
             press("5");
             press("6");
             press("7");
-            Assert.Contains("System.Windows.Application", Assert.Throws<TypeLoadException>(() => press("8")).Message);
+            Assert.Contains("InputPINCodeDidEnd", Assert.Throws<TypeLoadException>(() => press("8")).StackTrace);
             Assert.Equal("5678", vm.PINCode);
             Assert.Equal("8", vm.PINDigit4);
         }
