@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using IEULite;
 using MultiPresenter.Manager;
 using MultiPresenter.Properties;
@@ -11,12 +10,6 @@ namespace MultiPresenter.Tests
 {
     public class EasyConnectionTests
     {
-        static string Message(string errorCode)
-        {
-            return (string)typeof(MP_SearchManager).GetMethod("GetConnectErrorMessage", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { errorCode });
-        }
-
         // A PIN no device has goes to easy connection: it fails with the code this machine's Wi-Fi gives,
         // each code has its own message, and recovery (nothing changed) reports through its events.
         [Fact]
@@ -41,11 +34,11 @@ namespace MultiPresenter.Tests
             if (!Directory.GetDirectories("/sys/class/net").Any(nic => Directory.Exists(Path.Combine(nic, "wireless"))))
             {
                 Assert.Equal("EASY_CONNECTION_E_WIFI_SWITCH", errorCode);
-                Assert.EndsWith(Resources.IDS_NO_AVAILABLE_WIRELESS_NETWORK_ADAPTER_ERR_MSG, Message(errorCode));
+                Assert.EndsWith(Resources.IDS_NO_AVAILABLE_WIRELESS_NETWORK_ADAPTER_ERR_MSG, MP_SearchManager.GetConnectErrorMessage(errorCode));
             }
             var codes = new[] { "EASY_CONNECTION_E_WIFI_SWITCH", "EASY_CONNECTION_E_NOT_MATCH_PINCODE", "EASY_CONNECTION_E_NOT_FOUND_SSID",
                 "EASY_CONNECTION_E_CANNOT_CHANGE_NETWORK", "EASY_CONNECTION_E_NOT_DHCP_SETTINGS" };
-            Assert.Equal(codes.Length, codes.Select(Message).Distinct().Count());
+            Assert.Equal(codes.Length, codes.Select(MP_SearchManager.GetConnectErrorMessage).Distinct().Count());
         }
     }
 }

@@ -95,7 +95,7 @@ namespace MultiPresenter.Tests
         public void WebSharingUrlOfAddress()
         {
             PreferenceManager.SharedPreference().HttpPort = 8080;
-            Assert.Equal("http://192.168.0.10:8080/", IEUDeviceUtil.GetWebSharingUrl("192.168.0.10"));
+            Assert.Equal("http://127.0.1.10:8080/", IEUDeviceUtil.GetWebSharingUrl("127.0.1.10"));
         }
 
         // Jobs 4/7: ticking a device in the list selects it for connection; starring it makes it a favourite.

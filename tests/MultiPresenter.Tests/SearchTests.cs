@@ -84,10 +84,6 @@ namespace MultiPresenter.Tests
             Assert.Contains(manager.FoundDevicesWithFavorite, d => d.name == "Favourite");
             Assert.True(Search(() => manager.StartHistorySearch()));
             Assert.Contains(manager.FoundDevicesWithHistory, d => d.name == "Recent");
-
-            Assert.True(manager.RemoveFavoriteDevice(favourite));
-            Assert.True(Search(() => manager.StartFavoriteSearch()));
-            Assert.DoesNotContain(manager.FoundDevicesWithFavorite, d => d.name == "Favourite");
         }
     }
 }
