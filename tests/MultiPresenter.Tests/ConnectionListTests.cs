@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using IEULite;
 using MultiPresenter.Manager;
@@ -71,12 +70,7 @@ namespace MultiPresenter.Tests
             off.connectionGroups.Single().addConnection("B", "127.0.2.11", "");
             Assert.True(off.setEnabledSearch(false, true));
 
-            bool finished = false;
-            EventHandler handler = (sender, e) => finished = true;
-            MP_SearchManager.SharedManager().DidFinishAllSearchDevices += handler;
-            MP_SearchManager.SharedManager().StartSelectSearch();
-            Assert.True(TestHost.WaitFor(() => finished));
-            MP_SearchManager.SharedManager().DidFinishAllSearchDevices -= handler;
+            Assert.True(SearchTests.Search(() => MP_SearchManager.SharedManager().StartSelectSearch()));
 
             Assert.Equal(new[] { "127.0.2.10" }, MP_SearchManager.SharedManager().FoundDevices.Select(d => d.ipV4AddrStr));
         }

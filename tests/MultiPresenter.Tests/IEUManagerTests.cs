@@ -23,18 +23,11 @@ namespace MultiPresenter.Tests
         static IEU_Device[] Find(params string[] byAddress)
         {
             IEU_SearchDev.sharedSearchDevice().setUsingConnectionList(false);
-            bool finished = false;
-            EventHandler handler = (sender, e) => finished = true;
-            MP_SearchManager.SharedManager().DidFinishAllSearchDevices += handler;
-            MP_SearchManager.SharedManager().StartSelectSearch();
-            Assert.True(TestHost.WaitFor(() => finished));
+            Assert.True(SearchTests.Search(() => MP_SearchManager.SharedManager().StartSelectSearch()));
             foreach (string ip in byAddress)
             {
-                finished = false;
-                MP_SearchManager.SharedManager().StartSearchByUnicastWithAddress(ip);
-                Assert.True(TestHost.WaitFor(() => finished));
+                Assert.True(SearchTests.Search(() => MP_SearchManager.SharedManager().StartSearchByUnicastWithAddress(ip)));
             }
-            MP_SearchManager.SharedManager().DidFinishAllSearchDevices -= handler;
             return MP_SearchManager.SharedManager().FoundDevices.OrderBy(d => d.ipV4AddrStr).ToArray();
         }
 
