@@ -619,7 +619,6 @@ int IEU_ITS_setEnabledInterruptPresentationLowLevel(int on) { flag(&interrupt, o
 int IEU_ITS_getMutePictureLowLevel(void) { return flag(&mute, -1); }
 int IEU_ITS_setMutePictureLowLevel(int on) { flag(&mute, on); return 1; }
 int IEU_ITS_setEnabledMultiConnectionLowLevel(int on) { flag(&multi, on); return 1; }
-int IEU_ITS_enabledMultiConnectionLowLevel(void) { return flag(&multi, -1); }
 
 int IEU_ITS_setUserNameLowLevel(const char *name)
 {
@@ -1019,7 +1018,7 @@ void *IEU_PJC_addDevice_IPv4LowLevel(const char *ip)
     return p;
 }
 
-int IEU_PJC_removeDeviceLowLevel(void *h)
+static int IEU_PJC_removeDeviceLowLevel(void *h)
 {
     standin_lock();
     pjc_dev *p = pjc_of(h);

@@ -230,17 +230,6 @@ int IEU_SearchDev_startSearchByConnectionListLowLevel(const char *nic, int port)
     return post_search(nic, BY_CONNECTION_LIST, 0, 0, NULL, 0);
 }
 
-/* The string[] carries no length: read up to the terminating NULL Mono appends (or an empty string). */
-int IEU_SearchDev_startSearchBySelecedDevicesLowLevel(const char *nic, const char **ips, int port)
-{
-    int n = 0;
-    (void)port;
-    while (ips && ips[n] && ips[n][0] && n < 256) {
-        n++;
-    }
-    return post_search(nic, BY_IPS, 0, 0, ips, n);
-}
-
 /* A device can be connected when it is available, in standby (it is powered on) or showing another
    source; one in use only through its PIN (joining the running session). */
 int IEU_SearchDev_isAvailableLowLevel(int status, int is_pin_code)

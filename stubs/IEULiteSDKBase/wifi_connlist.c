@@ -591,7 +591,6 @@ int getRSSILowLevel(void *h, int index) { (void)h; (void)index; return 0; }
 int isSecurityEnabledLowLevel(void *h, int index) { (void)h; (void)index; return 0; }
 int hasProfileLowLevel(void *h, int index) { (void)h; (void)index; return 0; }
 const uint16_t *getProfileNameLowLevel(void *h, int index) { (void)h; (void)index; return no_profile; }
-int isConnectableLowLevel(void *h, int index) { (void)h; (void)index; return 0; }
 
 /* ---- actions: this machine's Wi-Fi can't be changed from here ---- */
 
@@ -602,7 +601,6 @@ int wlanConnectLowLevel(guid *id, const uint16_t *ssid, const uint16_t *password
     return 0;
 }
 
-int wlanDisconnectLowLevel(guid *id) { (void)id; return 0; }
 int powerOffLowLevel(guid *id) { (void)id; return 0; }
 int powerOnLowLevel(guid *id) { (void)id; return 0; }
 int deleteProfileLowLevel(guid *id, const uint16_t *profile_name) { (void)id; (void)profile_name; return 0; }

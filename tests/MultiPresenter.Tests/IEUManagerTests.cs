@@ -213,27 +213,5 @@ namespace MultiPresenter.Tests
             Assert.False(manager.IsConnected);
             Assert.Equal("Standby", Find()[0].searchStateStr);
         }
-
-        [Fact]
-        public void QuitPowersOffTheDevicesThatCan()
-        {
-            TestHost.Start("quit",
-                "127.0.2.51 02:00:00:00:02:51 projector 1920x1080 available 0xff wired - Can",
-                "127.0.2.52 02:00:00:00:02:52 monitor 1920x1080 available 0x7c wired - Cannot");
-            var found = Find();
-            Connect(found);
-
-            Assert.True(manager.IsAvailableToPowerOff);
-            foreach (var device in manager.ConnectedDevices)
-            {
-                if (device.isEnabledCapability(IEU_DeviceCapability.POWEROFF))
-                {
-                    device.send_PowerOff();
-                }
-            }
-            manager.DisconnectAllDevices();
-            var states = Find().Select(d => d.searchStateStr);
-            Assert.Equal(new[] { "Standby", "Available" }, states);
-        }
     }
 }

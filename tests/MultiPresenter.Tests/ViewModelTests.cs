@@ -51,6 +51,10 @@ namespace MultiPresenter.Tests
             picture.MaxFrameRate = picture.DefaultMaxCaptureRate - 1;
             Assert.Equal(IEU_ITS.sharedITS().defaultImageQuality - 10, new PictureSettingViewModel().ImageQuality);
             Assert.Equal(IEU_ITS.sharedITS().maxCaptureRateDefault - 1, new PictureSettingViewModel().MaxFrameRate);
+            picture.WindowAlwaysOnTop = !picture.WindowAlwaysOnTop;
+            bool onTop = picture.WindowAlwaysOnTop;
+            Properties.Settings.Default.Reload();
+            Assert.Equal(onTop, new PictureSettingViewModel().WindowAlwaysOnTop);
 
             var sound = new SoundSettingViewModel();
             sound.LatencyValue = sound.MinAudioLatency;

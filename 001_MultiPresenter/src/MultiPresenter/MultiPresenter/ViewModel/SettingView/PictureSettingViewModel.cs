@@ -1,4 +1,5 @@
 using IEULite;
+using MultiPresenter.Manager;
 
 namespace MultiPresenter.ViewModel.SettingView
 {
@@ -30,6 +31,16 @@ namespace MultiPresenter.ViewModel.SettingView
         {
             get { return IEU_ITS.sharedITS().captureWindowsAero; }
             set { IEU_ITS.sharedITS().setCaptureWindowsAero(value); }
+        }
+
+        public bool WindowAlwaysOnTop
+        {
+            get { return PreferenceManager.SharedPreference().WindowAlwaysOnTop; }
+            set
+            {
+                PreferenceManager.SharedPreference().WindowAlwaysOnTop = value;
+                PreferenceManager.SharedPreference().Save();
+            }
         }
     }
 }
