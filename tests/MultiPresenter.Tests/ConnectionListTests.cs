@@ -21,7 +21,7 @@ namespace MultiPresenter.Tests
             return list;
         }
 
-        // Built through the SDK (five layers, UTF-8 names), kept in the registry (cancel reloads it),
+        // Built through the SDK (five layers and no sixth, UTF-8 names), kept in the registry (cancel reloads it),
         // exported and imported byte for byte; bytes that are no list are refused.
         [Fact]
         public void ConnectionListRoundTripsAndRefusesInvalidData()
@@ -34,6 +34,7 @@ namespace MultiPresenter.Tests
                 Assert.True(group.addGroup("会議室 " + layer));
                 group = group.connectionGroups.Single();
             }
+            Assert.False(group.addGroup("会議室 6"));
             Assert.True(group.addConnection("Hall", "127.0.2.1", "5th floor"));
             Assert.True(list.rootGroup.addConnection("Lobby", "127.0.2.2", ""));
             Assert.True(list.applyToEdit());

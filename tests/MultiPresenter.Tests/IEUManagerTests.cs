@@ -86,6 +86,7 @@ namespace MultiPresenter.Tests
             Assert.True(started);
             Assert.True(poweredOn);
             Assert.Equal(2u, manager.CountOfConnectedDevices);
+            Assert.False(manager.IsSingleConnectionAtStartTime);
             Assert.True(found.All(manager.IsConnectedToDevice));
             var history = MP_SearchManager.SharedManager().FoundDevicesWithHistory;
             Assert.True(found.All(d => history.Any(h => h.ipV4AddrStr == d.ipV4AddrStr && h.lastConnectedDate >= since)));
@@ -212,6 +213,10 @@ namespace MultiPresenter.Tests
             Assert.True(lost.ReasonPowerOff);
             Assert.False(manager.IsConnected);
             Assert.Equal("Standby", Find()[0].searchStateStr);
+
+            var pjc = IEU_PJC.sharedPJC();
+            Assert.True(pjc.addDevice_IPv4(device) && pjc.removeAllDevices());
+            Assert.Empty(pjc.devices);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace MultiPresenter.Tests
         }
 
         // Job 6: the connection list dialog edits the list, exports it to an .ncp file and imports it
-        // back; a file that can't be read or holds no list reports the failure.
+        // back; a file that can't be read or holds no list reports the failure and leaves the list as it was.
         [Fact]
         public void ConnectionListDialogExportsAndImportsNcpFile()
         {
@@ -119,6 +119,7 @@ namespace MultiPresenter.Tests
             File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
             vm.ImportConnectionList(file);
             Assert.Equal(Resources.IDS_FAILED_IMPORT_CONNECTION_LIST_ERR_MSG, vm.ErrorMessage);
+            Assert.Equal("Floor 2", IEU_ConnectionList.sharedConnectionList().rootGroup.connectionGroups.Single().name);
             vm.ImportConnectionList(file + ".missing");
             Assert.Equal(Resources.IDS_FAILED_IMPORT_CONNECTION_LIST_ERR_MSG, vm.ErrorMessage);
         }

@@ -128,17 +128,17 @@ namespace MultiPresenter
             {
                 return;
             }
+            var view = FindConnectionView(mainWindow);
+            if (guideType != GuideType.MENU && view == null)
+            {
+                return;
+            }
             preference.SetShowedUIGuide(guideType, true);
             preference.Save();
 
             if (guideType == GuideType.MENU)
             {
                 mainWindow.ShowUIGuide();
-                return;
-            }
-            var view = FindConnectionView(mainWindow);
-            if (view == null)
-            {
                 return;
             }
             var pinCode = guideType == GuideType.PIN_CODE;

@@ -156,9 +156,9 @@ namespace IEULite
 				}
             };
 
-            WX_NetworkPorts_createNotifyAddrChangeLowLevel(notifyChangeIpAddress);
+            bool result = WX_NetworkPorts_createNotifyAddrChangeLowLevel(notifyChangeIpAddress) != 0;
 
-			return true;
+			return result;
 		}
 
 		public bool stopObserving() {

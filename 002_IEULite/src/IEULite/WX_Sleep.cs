@@ -30,7 +30,7 @@ namespace IEULite
             bool result = false;
 			if (_permitSleeping) {
                 result = WX_Sleep_forbidSleepingLowLevel() != 0;
-                _permitSleeping = false;
+                _permitSleeping = !result;
             }
             return result;
         }

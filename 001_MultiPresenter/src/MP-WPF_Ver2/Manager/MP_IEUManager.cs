@@ -710,7 +710,7 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
                 
                 IEU_SearchDev.sharedSearchDevice().addDevicesToHistory(sets);
                 
-                IsSingleConnectionAtStartTime = sets.Count() > 1 ? true : false;
+                IsSingleConnectionAtStartTime = sets.Count() == 1;
 
                 UpdateAllDevicesInfo();
                 OnDidDeviceResumed1st();

@@ -64,6 +64,7 @@ namespace MultiPresenter.Manager
                         // Bad permission, wait until deleted. 
                         watcher.WaitForChanged(WatcherChangeTypes.Deleted);
                     }
+                    watcher.Dispose();
                 }
             }
         }
@@ -103,7 +104,7 @@ namespace MultiPresenter.Manager
             {
                 if (value.HasValue)
                 {
-                    Properties.Settings.Default.WindowPosition = value.Value.X + "," + value.Value.Y;
+                    Properties.Settings.Default.WindowPosition = String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", value.Value.X, value.Value.Y);
                 }
             }
         }

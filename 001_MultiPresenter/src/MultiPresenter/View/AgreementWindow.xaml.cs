@@ -57,6 +57,7 @@ namespace MultiPresenter.View
             var filename = this.GetEulaFileName();
             var resource = Application.GetResourceStream(new Uri("/Eula/" + filename, UriKind.Relative));
             EulaTextBlock.Selection.Load(resource.Stream, System.Windows.DataFormats.Rtf);
+            resource.Stream.Dispose();
         }
 
         private string GetEulaFileName()

@@ -47,6 +47,7 @@ namespace MultiPresenter.View.QR
         using (var stream = new System.IO.MemoryStream())
         {
           qrBitmap.Save( stream, ImageFormat.Bmp );
+          qrBitmap.Dispose();
           stream.Position = 0;
 
           image.BeginInit();

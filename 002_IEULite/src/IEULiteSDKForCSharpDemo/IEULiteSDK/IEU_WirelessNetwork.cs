@@ -204,7 +204,7 @@ namespace IEULite
             }
             else
             {
-                return +1;
+                return networkA.network.rssi < networkB.network.rssi ? +1 : 0;
             }
         }
         /// <summary>
@@ -381,7 +381,7 @@ namespace IEULite
             }
             else
             {
-                return +1;
+                return networkA.rssi < networkB.rssi ? +1 : 0;
             }
         }
     }

@@ -122,6 +122,7 @@ namespace IEULite {
                 RegistryKey registerKey = Registry.CurrentUser.OpenSubKey(_registrySubKey);
                 if (registerKey != null) {
                     valueToLoad = (Int32)registerKey.GetValue(key, defValue);
+                    registerKey.Close();
                 }
             }
             return valueToLoad;
@@ -139,6 +140,7 @@ namespace IEULite {
                 RegistryKey registerKey = Registry.CurrentUser.OpenSubKey(_registrySubKey);
                 if (registerKey != null) {
                     valueToLoad = (string)registerKey.GetValue(key, defValue);
+                    registerKey.Close();
                 }
             }
             return valueToLoad;
@@ -169,6 +171,7 @@ namespace IEULite {
                 RegistryKey registerKey = Registry.CurrentUser.OpenSubKey(_registrySubKey);
                 if (registerKey != null) {
                     valueToLoad = (byte[])registerKey.GetValue(key, defValue);
+                    registerKey.Close();
                 }
             }
             return valueToLoad;

@@ -145,6 +145,7 @@ namespace IEULite
 		private static IEU_EasyConnectionDelegate easyConnectionDelegate = null;
 		private static bool _easyCon = false;
 		private static bool _cancel = false;
+		private static bool _canceled = false;		// a cancel was taken since the change started
 		private static string _ssidOrg = null;
 		private static string _profileNameOrg = null;
 		private static string pinCodePrev = null;
@@ -468,7 +469,7 @@ namespace IEULite
 				if(!string.IsNullOrEmpty(ssid) && !string.IsNullOrEmpty(currentSsid) && ssid.Equals(currentSsid)){
 					return true;
 				}
-				else if(!string.IsNullOrEmpty(currentSsid))	// Similar to ssid, Difference from ssid
+				else if(string.IsNullOrEmpty(ssid) && !string.IsNullOrEmpty(currentSsid))	// No ssid to wait for: any SSID
 				{
 					return true;
 				}
@@ -510,6 +511,7 @@ namespace IEULite
 			lock (lockObject) {
 				cancel = _cancel;
 				_cancel = false;
+				_canceled |= cancel;
 			}
 			if (cancel && easyConnectionDelegate != null)
 			{
@@ -571,12 +573,12 @@ namespace IEULite
 							break;
 						}
 						deleteProfileLowLevel(ref _interfaceGUID, wirelessNetwork.network.ssid);
+					}else{
+						break;
 					}
 				}
 			}else{
-				if(isCheckPassword){
-					connected = joinInfraNetwork(availableNetwork, null, true);
-				}
+				connected = joinInfraNetwork(availableNetwork, null, true);
 			}
 
 			_easyCon = true;
@@ -682,7 +684,7 @@ namespace IEULite
 					}
 					for(int i = 0; i < networks.Count(); i++){			// scan all EasyCon-SSIDs using dynamic PIN
 						IEU_WirelessNetwork wirelessNetwork = networks[i];
-						if (!wirelessNetwork.isStaticPIN){
+						if (!wirelessNetwork.isStaticPIN && !_canceled){
 							if (changeNetworkWithDynamicPIN(wirelessNetwork, pinCode)) { // try to connect this SSID.
 								if(profiles.Count > 0){
 									foreach (IEU_WirelessNetwork wirelessNetwork2 in profiles){			// delete profiles of tried networks
@@ -716,7 +718,7 @@ namespace IEULite
 						}
 					}
 					// not connect yet.
-					if(!_cancel){
+					if(!_cancel && !_canceled){
 						NotifyFailToChangeWithErrorStatus("EASY_CONNECTION_E_NOT_MATCH_PINCODE");
 					}
 				}else{
@@ -743,7 +745,7 @@ namespace IEULite
 		}
 		public bool changeNetworkWithPIN(string pinCode)
 		{
-			_cancel = false;
+			_cancel = _canceled = false;
 			_password = null;
 			Thread thread = new Thread(() => changeNetworkWithThread(pinCode));
 			thread.Start();
@@ -782,7 +784,7 @@ namespace IEULite
 					}
 				}
 				_easyCon = false;
-				if(waitChangingSSIDWithTimeout(null, EasyConnection_CHECK_SSID_TIMEOUT)){	// changed SSID!
+				if(waitChangingSSIDWithTimeout(_ssidOrg, EasyConnection_CHECK_SSID_TIMEOUT)){	// changed SSID!
 					string ssid = currentSSID;
 					if(!string.IsNullOrEmpty(ssid)&&ssid.Equals(_ssidOrg)){
 						if (easyConnectionDelegate != null) {
@@ -919,7 +921,7 @@ namespace IEULite
 								IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 							}
 						}else{
-							if(!_cancel){
+							if(!_cancel && !_canceled){
 								NotifyFailToChangeWithErrorStatus("EASY_CONNECTION_E_NOT_FOUND_SSID");
 							}
 						}
@@ -934,11 +936,14 @@ namespace IEULite
 					}
 					return true;
 				}
-				if(!_cancel){
+				if(!_cancel && !_canceled){
 					NotifyFailToChangeWithErrorStatus("EASY_CONNECTION_E_NOT_FOUND_SSID");
 				}
 			}else{
 				NotifyFailToChangeWithErrorStatus("EASY_CONNECTION_E_WIFI_SWITCH");
+			}
+			if(wirelessNetwork == null){
+				return true;
 			}
 			if(wirelessNetwork.network.profile){
 				deleteProfileLowLevel(ref _interfaceGUID, wirelessNetwork.network.profileName);
@@ -952,7 +957,7 @@ namespace IEULite
 		{
 			bool result = false;
 			if(isAvailableToReconnectNetwork){
-				_cancel = false;
+				_cancel = _canceled = false;
 				Thread thread = new Thread(() => reconnectNetworkWithThread(null));
 				thread.Start();
 				result = true;

@@ -447,7 +447,7 @@ namespace IEULite
             {
                 its_state = ITS_State.ITS_STATE_TRANSFER;
             }
-            else if (strState.Equals("CONNECTED_BTM"))
+            else if (strState.Equals("ITS_STATE_CONNECTED_BTM"))
             {
                 its_state = ITS_State.ITS_STATE_CONNECTED_BTM;
             }
@@ -769,7 +769,7 @@ namespace IEULite
 
                 sbyte* name = IEU_PJC_deviceNameLowLevel(byteHandle);
 
-                return new string(name);
+                return stringWithSByte(name);
             }
         }
 
@@ -1292,9 +1292,9 @@ namespace IEULite
         {
             bool ret = false;
             byte[] secure = securePIN;
-            if (secure != null)
+            UInt32 input;
+            if (secure != null && UInt32.TryParse(pinCode, out input))
             {
-                UInt32 input = UInt32.Parse(pinCode);
                 IntPtr pSecure = Marshal.AllocCoTaskMem(secure.Length);
                 Marshal.Copy(secure, 0, pSecure, secure.Length);
 

@@ -1619,7 +1619,7 @@ namespace MultiPresenter.View
             try
             {
                 // サイドメニュー位置を保存
-                var screenPos = sideMenuWindow.PointToScreen(new Point(sideMenuWindow.Left, sideMenuWindow.Top));
+                var screenPos = sideMenuWindow.PointToScreen(new Point(0, 0));
                 var dpiScale = ViewExtension.GetDpiScaleFactor(this);
                 var screen = WpfScreen.GetScreenFrom(screenPos);
                 var ratio = (sideMenuWindow.Top + (sideMenuWindow.Height / 2)) / (screen.WorkingArea.Height / dpiScale.Y);

@@ -168,7 +168,11 @@ namespace IEULite
 		public bool importData(byte[] dataBinary)
 		{
 			bool bSuccess = setConnectionList(dataBinary);
-			saveConnectionList();
+			if (bSuccess) {
+				saveConnectionList();
+			} else {
+				loadConnectionList();
+			}
 
 			if (null != _connectionListDelegate) {
 				DelegateCall delegateCall = new DelegateCall(_connectionListDelegate.didUpdateConnectionList);
@@ -313,8 +317,8 @@ namespace IEULite
 
 		internal bool addGroup(string name, IEU_ConnectionGroup connectionGroup)
 		{
-			bool		bSuccess = true;
-			if (connectionGroup.layer < CONNECCTIONLIST_LAYER_MAX && countOfGroups < maxCountOfGroups) {
+			bool		bSuccess = connectionGroup.layer < CONNECCTIONLIST_LAYER_MAX && countOfGroups < maxCountOfGroups;
+			if (bSuccess) {
 				if (null == name) {
 					name = "New Group";
 					int index = 1;
@@ -472,7 +476,9 @@ namespace IEULite
 			}
 
 			if (bSuccess) {
-				saveEnabledSearch();
+				if (!_bEditing) {
+					saveEnabledSearch();
+				}
 
 				if (null != _connectionListDelegate) {
 					DelegateCall delegateCall = new DelegateCall(_connectionListDelegate.didUpdateSearchConnection);
@@ -490,7 +496,6 @@ namespace IEULite
 			_countOfGroups		= 0;
 			_countOfConnections	= 0;
 			_rootGroup = new IEU_ConnectionGroup("(root)", 0);
-			saveConnectionList();
 		}
 
 		unsafe string stringWithSByte(sbyte* sbyteString)
@@ -558,7 +563,7 @@ namespace IEULite
 								sbyte* psbIPAddr	= IEU_ConnectionList_GetStringLowLevel(vpConnectionList, STRINGTYPE_IPADDRESS);
 								sbyte* psbComment	= IEU_ConnectionList_GetStringLowLevel(vpConnectionList, STRINGTYPE_COMMENT);
 
-								if (null != psbName && null != psbIPAddr && null != psbComment) {
+								if (null != curConnectionGroup && null != psbName && null != psbIPAddr && null != psbComment) {
 									string					strName = stringWithSByte(psbName);
 									string					strIpAddr = stringWithSByte(psbIPAddr);
 									string					strComment = stringWithSByte(psbComment);
@@ -650,6 +655,7 @@ namespace IEULite
 				loadEnabledSearch();
 			} else {
 				initConnectiuonlist();
+				saveConnectionList();
 			}
 			_bEditing = false;
 		}

@@ -1262,7 +1262,7 @@ namespace IEULite
                     result = -1;
                 }
                 else {
-                    result = 1;
+                    result = deviceA.lastConnectedDate < deviceB.lastConnectedDate ? 1 : 0;
                 }
             }
 

@@ -430,6 +430,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView
             else
             {
                 IsConnected = false;
+                _pinCodeButtonSelected = _selectButtonSelected = _favoriteButtonSelected = _historyButtonSelected = false;
 
                 switch (PreferenceManager.SharedPreference().ConnectionTabIndex)
                 {

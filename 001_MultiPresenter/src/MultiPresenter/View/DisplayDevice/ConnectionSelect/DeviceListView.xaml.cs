@@ -46,7 +46,10 @@ namespace MultiPresenter.View.DisplayDevice.ConnectionSelect
 
         private void SelectDeviceListViewModel_ShowUIGuideEvent(object sender, EventArgs e)
         {
-            listBox.ScrollIntoView(listBox.Items[0]);
+            if (listBox.Items.Count > 0)
+            {
+                listBox.ScrollIntoView(listBox.Items[0]);
+            }
             ((App)App.Current).ShowUIGuide(App.GuideType.SELECT_DEVICE, true);
         }
 

@@ -170,6 +170,10 @@ namespace IEULite
                 }
                 result = (IEU_PJC_removeAllDevicesLowLevel(ppvHandle, length) != 0);
                 Marshal.FreeCoTaskMem(appvHandle);
+                foreach (IEU_Device device in devices)
+                {
+                    removeDevice_Handle(device);
+                }
             }
             return result;
         }
