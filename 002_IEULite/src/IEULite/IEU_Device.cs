@@ -315,7 +315,7 @@ namespace IEULite
         {
             if (dicAttributes.ContainsKey(key))
             {
-                dicAttributes.Remove(key as String);
+                dicAttributes.Remove(key);
             }
 
             dicAttributes.Add(key, objValue);
@@ -1244,7 +1244,7 @@ namespace IEULite
             UInt32 capabilities = 0;
             if (obj != null)
             {
-                capabilities = (UInt32)(uint)obj;
+                capabilities = (UInt32)obj;
             }
 
             if ((capabilities & (UInt32)(1 << ((int)deviceCapability - 1))) == 0)

@@ -445,7 +445,7 @@ namespace IEULite
 		{
 			if (easyConnectionDelegate != null )
 			{
-				IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 				DelegateCallWithErrorStatus delegateCall = _delegate.didFailToChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, errorStatus);
 			}
@@ -454,7 +454,7 @@ namespace IEULite
 		{
 			if (easyConnectionDelegate != null )
 			{
-				IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 				DelegateCallWithErrorStatus delegateCall = _delegate.didFailToRecoverNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, ssid);
 			}
@@ -515,7 +515,7 @@ namespace IEULite
 			}
 			if (cancel && easyConnectionDelegate != null)
 			{
-				IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 				DelegateCallWithStatus delegateCall = _delegate.didCancelToChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, _easyCon);
 			}
@@ -532,7 +532,7 @@ namespace IEULite
 			string password = null;
 			_password = null;
 			if (easyConnectionDelegate != null) {
-				IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 				DelegateCallWithSSID delegateCall = _delegate.requestToEnterPassword;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, ssid);
 				
@@ -625,7 +625,7 @@ namespace IEULite
 			DelegateCall delegateCall;
 			List<IEU_WirelessNetwork> profiles = new List<IEU_WirelessNetwork>();
 			if (easyConnectionDelegate != null) {
-				IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 				delegateCall = _delegate.willChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 			}
@@ -658,7 +658,7 @@ namespace IEULite
 							if (isMatchPINOfStaticSSIDLowLevel(wirelessNetwork.ssid, int.Parse(pinCode)) != 0) { // scan static PIN
 								if (changeNetworkWithStaticPIN(wirelessNetwork, pinCode, true)) { // try to connect this SSID.
 									if (easyConnectionDelegate != null) {
-										IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+										IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 										delegateCall = _delegate.didChangeNetwork;
 										IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 									}
@@ -692,7 +692,7 @@ namespace IEULite
 									}
 								}
 								if (easyConnectionDelegate != null) {
-									IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+									IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 									delegateCall = _delegate.didChangeNetwork;
 									IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 								}
@@ -766,7 +766,7 @@ namespace IEULite
 		{
 			lock (lockObject) {
 				if (easyConnectionDelegate != null) {
-					IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+					IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 					DelegateCall delegateCall = _delegate.willRecoverNetwork;
 					IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 				}
@@ -788,7 +788,7 @@ namespace IEULite
 					string ssid = currentSSID;
 					if(!string.IsNullOrEmpty(ssid)&&ssid.Equals(_ssidOrg)){
 						if (easyConnectionDelegate != null) {
-							IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+							IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 							DelegateCall delegateCall = _delegate.didRecoverNetwork;
 							IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 						}
@@ -803,7 +803,7 @@ namespace IEULite
 			}else{
 				_easyCon = false;
 				if (easyConnectionDelegate != null) {
-					IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+					IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 					DelegateCall delegateCall = _delegate.didRecoverNetwork;
 					IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 				}
@@ -902,7 +902,7 @@ namespace IEULite
 				}
 			}
 			if (easyConnectionDelegate != null) {
-				IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 				DelegateCall delegateCall = _delegate.willChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 			}
@@ -916,7 +916,7 @@ namespace IEULite
 					if (isMatchPINOfStaticSSIDLowLevel(wirelessNetwork.ssid, int.Parse(pinCode)) != 0) {
 						if (changeNetworkWithStaticPIN(wirelessNetwork, pinCode, false)) {
 							if (easyConnectionDelegate != null) {
-								IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+								IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 								DelegateCall delegateCall = _delegate.didChangeNetwork;
 								IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 							}
@@ -930,7 +930,7 @@ namespace IEULite
 					NotifyFailToChangeWithErrorStatus("EASY_CONNECTION_E_NOT_MATCH_PINCODE");
 				} else if (changeNetworkWithDynamicPIN(wirelessNetwork, pinCode)) {
 					if (easyConnectionDelegate != null) {
-						IEU_EasyConnectionDelegate _delegate = (IEU_EasyConnectionDelegate) easyConnectionDelegate;
+						IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
 						DelegateCall delegateCall = _delegate.didChangeNetwork;
 						IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 					}

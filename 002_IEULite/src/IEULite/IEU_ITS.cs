@@ -747,8 +747,8 @@ namespace IEULite
             Byte[] bytes = Encoding.UTF8.GetBytes ( userName );
             IntPtr p = Marshal.AllocCoTaskMem ( bytes.Length + 1 );
             Marshal.Copy ( bytes, 0, p, bytes.Length );
-            ( ( byte* ) ( void* ) p )[bytes.Length] = 0;
-            IEU_ITS_setUserNameLowLevel ( ( SByte* ) ( void* ) p );
+            ( ( byte* ) p )[bytes.Length] = 0;
+            IEU_ITS_setUserNameLowLevel ( ( SByte* ) p );
             Marshal.FreeCoTaskMem ( p );
         }
 
@@ -914,7 +914,7 @@ namespace IEULite
         public IEU_Device projectorAtIndex ( int index )
         {
             if (index < _projectors.Count) {
-                return ( _projectors [(int)index] );
+                return ( _projectors [index] );
             }
             return ( null );
         }

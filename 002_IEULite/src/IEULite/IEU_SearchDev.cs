@@ -679,7 +679,7 @@ namespace IEULite
         //! 장치 찾기 종료
         public bool stopSearchDevice()
         {
-            int ret = IEU_SearchDev_stopSearchDeviceLowLevel() == (int)0 ? 0 : 1;
+            int ret = IEU_SearchDev_stopSearchDeviceLowLevel() == 0 ? 0 : 1;
             IEU_SearchDev.searchDevDelegate = null;
             return (0 != ret ? true : false);
         }
