@@ -1352,11 +1352,11 @@ namespace IEULite
                 CONNECTION_STATE connectionState = CONNECTION_STATE.ITS_CONNECTION_STATE_DISCONNECTED;
 
                 // Get the hardware address of default (in layer 2)
-                byte[] defaultHwAddr = new byte[6];
-                IntPtr hwAddrPointer = Marshal.AllocHGlobal ( Marshal.SizeOf ( typeof ( byte ) ) * 6 );
+                byte[] defaultHwAddr = new byte[ITS_HWADDR_LEN];
+                IntPtr hwAddrPointer = Marshal.AllocHGlobal ( Marshal.SizeOf ( typeof ( byte ) ) * ITS_HWADDR_LEN );
                 if ( IEU_ITS_hardwareAddressLowLevel ( hwAddrPointer ) != 0 ) {
                     // Convert to byte array from intPtr
-                    Marshal.Copy ( hwAddrPointer, defaultHwAddr, 0, 6 );
+                    Marshal.Copy ( hwAddrPointer, defaultHwAddr, 0, ITS_HWADDR_LEN );
                     Marshal.FreeHGlobal ( hwAddrPointer );
 
                     // Convert to string from byte[] without "-"

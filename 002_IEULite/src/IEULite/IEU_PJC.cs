@@ -19,7 +19,7 @@ namespace IEULite
             PJC_LOCALE_CHINESE
         }
 
-        private static int defaultValuePort = 7142;
+        private static int defaultValuePort = PJC_VAL_PORT;
         private int _port = PJC_VAL_PORT;
 
         internal static string PJC_HANDLE = "PJC_HANDLE";
