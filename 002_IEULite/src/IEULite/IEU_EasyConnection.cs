@@ -445,8 +445,7 @@ namespace IEULite
 		{
 			if (easyConnectionDelegate != null )
 			{
-				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-				DelegateCallWithErrorStatus delegateCall = _delegate.didFailToChangeNetwork;
+				DelegateCallWithErrorStatus delegateCall = easyConnectionDelegate.didFailToChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, errorStatus);
 			}
 		}
@@ -454,8 +453,7 @@ namespace IEULite
 		{
 			if (easyConnectionDelegate != null )
 			{
-				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-				DelegateCallWithErrorStatus delegateCall = _delegate.didFailToRecoverNetwork;
+				DelegateCallWithErrorStatus delegateCall = easyConnectionDelegate.didFailToRecoverNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, ssid);
 			}
 		}
@@ -515,8 +513,7 @@ namespace IEULite
 			}
 			if (cancel && easyConnectionDelegate != null)
 			{
-				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-				DelegateCallWithStatus delegateCall = _delegate.didCancelToChangeNetwork;
+				DelegateCallWithStatus delegateCall = easyConnectionDelegate.didCancelToChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, _easyCon);
 			}
 			return cancel;
@@ -532,8 +529,7 @@ namespace IEULite
 			string password = null;
 			_password = null;
 			if (easyConnectionDelegate != null) {
-				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-				DelegateCallWithSSID delegateCall = _delegate.requestToEnterPassword;
+				DelegateCallWithSSID delegateCall = easyConnectionDelegate.requestToEnterPassword;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall, ssid);
 				
 				while(true){
@@ -625,8 +621,7 @@ namespace IEULite
 			DelegateCall delegateCall;
 			List<IEU_WirelessNetwork> profiles = new List<IEU_WirelessNetwork>();
 			if (easyConnectionDelegate != null) {
-				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-				delegateCall = _delegate.willChangeNetwork;
+				delegateCall = easyConnectionDelegate.willChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 			}
 			if (isCanceledToChangeNetwork()) {
@@ -658,8 +653,7 @@ namespace IEULite
 							if (isMatchPINOfStaticSSIDLowLevel(wirelessNetwork.ssid, int.Parse(pinCode)) != 0) { // scan static PIN
 								if (changeNetworkWithStaticPIN(wirelessNetwork, pinCode, true)) { // try to connect this SSID.
 									if (easyConnectionDelegate != null) {
-										IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-										delegateCall = _delegate.didChangeNetwork;
+										delegateCall = easyConnectionDelegate.didChangeNetwork;
 										IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 									}
 									lock (lockObject) {
@@ -692,8 +686,7 @@ namespace IEULite
 									}
 								}
 								if (easyConnectionDelegate != null) {
-									IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-									delegateCall = _delegate.didChangeNetwork;
+									delegateCall = easyConnectionDelegate.didChangeNetwork;
 									IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 								}
 								lock (lockObject) {
@@ -766,8 +759,7 @@ namespace IEULite
 		{
 			lock (lockObject) {
 				if (easyConnectionDelegate != null) {
-					IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-					DelegateCall delegateCall = _delegate.willRecoverNetwork;
+					DelegateCall delegateCall = easyConnectionDelegate.willRecoverNetwork;
 					IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 				}
 			}
@@ -788,8 +780,7 @@ namespace IEULite
 					string ssid = currentSSID;
 					if(!string.IsNullOrEmpty(ssid)&&ssid.Equals(_ssidOrg)){
 						if (easyConnectionDelegate != null) {
-							IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-							DelegateCall delegateCall = _delegate.didRecoverNetwork;
+							DelegateCall delegateCall = easyConnectionDelegate.didRecoverNetwork;
 							IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 						}
 					}else {
@@ -803,8 +794,7 @@ namespace IEULite
 			}else{
 				_easyCon = false;
 				if (easyConnectionDelegate != null) {
-					IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-					DelegateCall delegateCall = _delegate.didRecoverNetwork;
+					DelegateCall delegateCall = easyConnectionDelegate.didRecoverNetwork;
 					IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 				}
 			}
@@ -902,8 +892,7 @@ namespace IEULite
 				}
 			}
 			if (easyConnectionDelegate != null) {
-				IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-				DelegateCall delegateCall = _delegate.willChangeNetwork;
+				DelegateCall delegateCall = easyConnectionDelegate.willChangeNetwork;
 				IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 			}
 
@@ -916,8 +905,7 @@ namespace IEULite
 					if (isMatchPINOfStaticSSIDLowLevel(wirelessNetwork.ssid, int.Parse(pinCode)) != 0) {
 						if (changeNetworkWithStaticPIN(wirelessNetwork, pinCode, false)) {
 							if (easyConnectionDelegate != null) {
-								IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-								DelegateCall delegateCall = _delegate.didChangeNetwork;
+								DelegateCall delegateCall = easyConnectionDelegate.didChangeNetwork;
 								IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 							}
 						}else{
@@ -930,8 +918,7 @@ namespace IEULite
 					NotifyFailToChangeWithErrorStatus("EASY_CONNECTION_E_NOT_MATCH_PINCODE");
 				} else if (changeNetworkWithDynamicPIN(wirelessNetwork, pinCode)) {
 					if (easyConnectionDelegate != null) {
-						IEU_EasyConnectionDelegate _delegate = easyConnectionDelegate;
-						DelegateCall delegateCall = _delegate.didChangeNetwork;
+						DelegateCall delegateCall = easyConnectionDelegate.didChangeNetwork;
 						IEULiteSDK.sharedSDK().beginInvoke(delegateCall);
 					}
 					return true;

@@ -91,8 +91,7 @@ namespace IEULite
             for (int i=0; i<count; i++)
             {
                 IEU_Device device = devices.ElementAt(i);
-                string was = device.deviceName;
-                device.setName(was);
+                device.setName(device.deviceName);
             }
         }
 

@@ -795,8 +795,7 @@ namespace IEULite
                 {                
                     foreach (var port in WX_NetworkPorts.sharedNetworkPorts().ports)
                     {
-                        string adapterName = port.description;
-                        if (true == validIpAddr.Equals(ipAddressFromNic(adapterName))) {
+                        if (true == validIpAddr.Equals(ipAddressFromNic(port.description))) {
                             ret = false;
                             break;
                         }
@@ -812,8 +811,7 @@ namespace IEULite
             bool ret = false;
             foreach (var port in WX_NetworkPorts.sharedNetworkPorts().ports)
             {
-                string adapterName = port.description;
-                if (false == true == ipAddressFromNic(adapterName).Equals("0.0.0.0"))
+                if (false == true == ipAddressFromNic(port.description).Equals("0.0.0.0"))
                 {
                     ret = true;
                     break;
@@ -1151,8 +1149,7 @@ namespace IEULite
 				IEU_Device history = IEU_Device.basicDeviceWithDevice (devices[i]);
 				
 				int index = 0;
-				DateTime now = DateTime.Now;
-				history.setAttribute (now, "SRH_LAST_CONNECTED_DATE");
+				history.setAttribute (DateTime.Now, "SRH_LAST_CONNECTED_DATE");
 				for (; index < _historyDevices.Count; index++) {
 					if (_historyDevices [index].equalsDevice (history)) {
 						_historyDevices.RemoveAt (index);

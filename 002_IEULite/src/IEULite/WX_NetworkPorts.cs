@@ -156,9 +156,7 @@ namespace IEULite
 				}
             };
 
-            bool result = WX_NetworkPorts_createNotifyAddrChangeLowLevel(notifyChangeIpAddress) != 0;
-
-			return result;
+			return WX_NetworkPorts_createNotifyAddrChangeLowLevel(notifyChangeIpAddress) != 0;
 		}
 
 		public bool stopObserving() {
