@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using System.Text;
 using System.Drawing;
 using System.Linq;
 
