@@ -305,7 +305,7 @@ namespace IEULite
 
                 if( index == _foundDevices.Count() ) {
                     updateFavoriteDevice(dev);
-                    updateHisoryDevice(dev);
+                    updateHistoryDevice(dev);
 
                      _foundDevices.Add(dev);
 
@@ -335,7 +335,7 @@ namespace IEULite
                     if (index == _foundDevices.Count())
                     {
                         updateFavoriteDevice(dev);
-                        updateHisoryDevice(dev);
+                        updateHistoryDevice(dev);
 
                         _foundDevices.Add(dev);
 
@@ -366,7 +366,7 @@ namespace IEULite
                     if (index == _foundDevices.Count())
                     {
                         updateFavoriteDevice(dev);
-                        updateHisoryDevice(dev);
+                        updateHistoryDevice(dev);
 
                         _foundDevices.Add(dev);
 
@@ -1176,7 +1176,7 @@ namespace IEULite
 			return true;
 		}
 
-        internal bool updateHisoryDevice(IEU_Device device)
+        internal bool updateHistoryDevice(IEU_Device device)
         {
             if (device.isAvailable())
             {
