@@ -253,7 +253,7 @@ namespace IEULite
             _comment = comment;
         }
 
-        internal void setParenetConnectionGroup(IEU_ConnectionGroup parentConnectionGroup)
+        internal void setParentConnectionGroup(IEU_ConnectionGroup parentConnectionGroup)
         {
             _parentConnectionGroup = parentConnectionGroup;
         }
@@ -368,9 +368,9 @@ namespace IEULite
             get { return _name; }
         }
         
-        internal void setParentConnectionGroup(IEU_ConnectionGroup parentConnctionGroup)
+        internal void setParentConnectionGroup(IEU_ConnectionGroup parentConnectionGroup)
         {
-            _parentConnectionGroup = parentConnctionGroup;
+            _parentConnectionGroup = parentConnectionGroup;
         }
         public IEU_ConnectionGroup parentConnectionGroup
         {
@@ -393,8 +393,8 @@ namespace IEULite
                 recursiveConnectionGroups = IEU_ConnectionList.sharedConnectionList().recursiveConnectionGroups(recursiveConnectionGroups, this);
                 for(int i = 0; i < recursiveConnectionGroups.Count; i++)
                 {
-                    IEU_ConnectionGroup connctionGroup = recursiveConnectionGroups[i];
-                    allConnectionItems.AddRange(connctionGroup.connectionItems);
+                    IEU_ConnectionGroup connectionGroup = recursiveConnectionGroups[i];
+                    allConnectionItems.AddRange(connectionGroup.connectionItems);
                 }
                 return allConnectionItems.ToArray();
             }
@@ -454,9 +454,9 @@ namespace IEULite
             return IEU_ConnectionList.sharedConnectionList().removeGroup(this);
         }
 
-        internal void addConectionToConnectionGroup(IEU_ConnectionItem newConnectionItem)
+        internal void addConnectionToConnectionGroup(IEU_ConnectionItem newConnectionItem)
         {
-            newConnectionItem.setParenetConnectionGroup(this);
+            newConnectionItem.setParentConnectionGroup(this);
             _connectionItems.Add(newConnectionItem);
         }
         public bool addConnection(string name, string ipv4AddrStr, string comment)

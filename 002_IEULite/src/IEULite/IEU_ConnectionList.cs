@@ -9,12 +9,12 @@ namespace IEULite
 	public class IEU_ConnectionList
 	{
 #region CONST VARIABLES
-		const bool		CONNECCTIONLIST_EDITABLE			= true;
-		const int		CONNECCTIONLIST_LAYER_MAX			= 5;
-		const int		CONNECCTIONLIST_GROUP_MAX			= 100;
-		const int		CONNECCTIONLIST_CONNECTION_MAX		= 2000;
-		const string	CONNECCTIONLIST_KEY_PORT_CONENCTIONLIST	= "connectionList.connectionList";
-		const string	CONNECCTIONLIST_KEY_PORT_ENABLEDSEARCH	= "connectionList.enabledSearch";
+		const bool		CONNECTIONLIST_EDITABLE				= true;
+		const int		CONNECTIONLIST_LAYER_MAX			= 5;
+		const int		CONNECTIONLIST_GROUP_MAX			= 100;
+		const int		CONNECTIONLIST_CONNECTION_MAX		= 2000;
+		const string	CONNECTIONLIST_KEY_CONNECTIONLIST	= "connectionList.connectionList";
+		const string	CONNECTIONLIST_KEY_ENABLEDSEARCH	= "connectionList.enabledSearch";
 #endregion
 #region STATIC OBJECTS
 		static IEU_ConnectionList			_instance = null;
@@ -106,13 +106,13 @@ namespace IEULite
 
 		public int maxCountOfLayers {
 			get { 
-				return CONNECCTIONLIST_LAYER_MAX;
+				return CONNECTIONLIST_LAYER_MAX;
 			}
 		}
 
 		public int maxCountOfGroups {
 			get { 
-				return CONNECCTIONLIST_GROUP_MAX;
+				return CONNECTIONLIST_GROUP_MAX;
 			}
 		}
 
@@ -124,7 +124,7 @@ namespace IEULite
 
 		public int maxCountOfConnections {
 			get { 
-				return CONNECCTIONLIST_CONNECTION_MAX;
+				return CONNECTIONLIST_CONNECTION_MAX;
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace IEULite
 
 		public bool isEditable {
 			get {
-				return CONNECCTIONLIST_EDITABLE;
+				return CONNECTIONLIST_EDITABLE;
 			}
 		}
 
@@ -276,12 +276,12 @@ namespace IEULite
 			return workConnectionGroups;
 		}
 
-		internal bool isValidName(string name, IEU_ConnectionGroup conncetionGroup)
+		internal bool isValidName(string name, IEU_ConnectionGroup connectionGroup)
 		{
 			bool		bIsValid = true;
-			if (_rootGroup != conncetionGroup) {
-				foreach (IEU_ConnectionGroup group in conncetionGroup.parentConnectionGroup.connectionGroups) {
-					if (group != conncetionGroup) {
+			if (_rootGroup != connectionGroup) {
+				foreach (IEU_ConnectionGroup group in connectionGroup.parentConnectionGroup.connectionGroups) {
+					if (group != connectionGroup) {
 						if (group.name.Equals(name)) {
 							bIsValid = false;
 							break;
@@ -317,7 +317,7 @@ namespace IEULite
 
 		internal bool addGroup(string name, IEU_ConnectionGroup connectionGroup)
 		{
-			bool		bSuccess = connectionGroup.layer < CONNECCTIONLIST_LAYER_MAX && countOfGroups < maxCountOfGroups;
+			bool		bSuccess = connectionGroup.layer < CONNECTIONLIST_LAYER_MAX && countOfGroups < maxCountOfGroups;
 			if (bSuccess) {
 				if (null == name) {
 					name = "New Group";
@@ -415,7 +415,7 @@ namespace IEULite
 				IEU_ConnectionItem.isValidIpv4AddrStr(ipv4AddrStr) &&
 				countOfConnections < maxCountOfConnections) {
 				IEU_ConnectionItem	newConnectionItem = new IEU_ConnectionItem(name, ipv4AddrStr, comment);
-				connectionGroup.addConectionToConnectionGroup(newConnectionItem);
+				connectionGroup.addConnectionToConnectionGroup(newConnectionItem);
 				connectionGroup.sortConnectionItems();
 				
 				_countOfConnections++;
@@ -440,7 +440,7 @@ namespace IEULite
 			for (int i = 0; i < connectionItems.Length; i++) {
 				IEU_ConnectionItem connectionItem = connectionItems[i];
 				if (connectionItem.parentConnectionGroup.removeConnection(connectionItem)) {
-					connectionGroup.addConectionToConnectionGroup(connectionItem);
+					connectionGroup.addConnectionToConnectionGroup(connectionItem);
 					cntOfMoved++;
 				}
 			}
@@ -491,7 +491,7 @@ namespace IEULite
 #endregion
 		
 		#region private
-		void initConnectiuonlist()
+		void initConnectionList()
 		{
 			_countOfGroups		= 0;
 			_countOfConnections	= 0;
@@ -539,7 +539,7 @@ namespace IEULite
 										_countOfConnections	= 0;
 										_rootGroup = newConnectionGroup;
 										curConnectionGroup = newConnectionGroup;
-									} else if (null != curConnectionGroup && 0 < newConnectionGroup.layer && newConnectionGroup.layer <= curConnectionGroup.layer + 1 && newConnectionGroup.layer <= CONNECCTIONLIST_LAYER_MAX) {
+									} else if (null != curConnectionGroup && 0 < newConnectionGroup.layer && newConnectionGroup.layer <= curConnectionGroup.layer + 1 && newConnectionGroup.layer <= CONNECTIONLIST_LAYER_MAX) {
 										while (newConnectionGroup.layer != curConnectionGroup.layer + 1) {
 											curConnectionGroup = curConnectionGroup.parentConnectionGroup;
 										}
@@ -547,11 +547,11 @@ namespace IEULite
 										_countOfGroups ++;
 										curConnectionGroup = newConnectionGroup;
 									} else {
-										initConnectiuonlist();
+										initConnectionList();
 										bContinue = false;
 									}
 								} else {
-									initConnectiuonlist();
+									initConnectionList();
 									bContinue = false;
 								}
 							}
@@ -568,28 +568,28 @@ namespace IEULite
 									string					strIpAddr = stringWithSByte(psbIPAddr);
 									string					strComment = stringWithSByte(psbComment);
 									IEU_ConnectionItem	newConnectionItem = new IEU_ConnectionItem(strName, strIpAddr, strComment);
-									curConnectionGroup.addConectionToConnectionGroup(newConnectionItem);
+									curConnectionGroup.addConnectionToConnectionGroup(newConnectionItem);
 									_countOfConnections ++;
 								} else {
-									initConnectiuonlist();
+									initConnectionList();
 									bContinue = false;
 								}
 							}
 							break;
 
 						default:
-							initConnectiuonlist();
+							initConnectionList();
 							bContinue = false;
 							break;
 						}
 					}
 					IEU_ConnectionList_FinishParseLowLevel(vpConnectionList);
 				} else {
-					initConnectiuonlist();
+					initConnectionList();
 				}
 				IEU_ConnectionList_DeleteConnectionListLowLevel(vpConnectionList);
 			} else {
-				initConnectiuonlist();
+				initConnectionList();
 			}
 			Marshal.FreeCoTaskMem(lpDataConnectionList);
 			return bSuccess;
@@ -649,12 +649,12 @@ namespace IEULite
 		void loadConnectionList()
 		{
 			byte[]		dataConnectionList = new byte[0];
-			dataConnectionList = IEU_Preferences.sharedPreferences().loadData(CONNECCTIONLIST_KEY_PORT_CONENCTIONLIST, dataConnectionList);
+			dataConnectionList = IEU_Preferences.sharedPreferences().loadData(CONNECTIONLIST_KEY_CONNECTIONLIST, dataConnectionList);
 			if (0 != dataConnectionList.Length) {
 				setConnectionList(dataConnectionList);
 				loadEnabledSearch();
 			} else {
-				initConnectiuonlist();
+				initConnectionList();
 				saveConnectionList();
 			}
 			_bEditing = false;
@@ -663,7 +663,7 @@ namespace IEULite
 		void saveConnectionList()
 		{
 			byte[]		dataConnectionList = connectionList();
-			IEU_Preferences.sharedPreferences().saveData(CONNECCTIONLIST_KEY_PORT_CONENCTIONLIST, dataConnectionList);
+			IEU_Preferences.sharedPreferences().saveData(CONNECTIONLIST_KEY_CONNECTIONLIST, dataConnectionList);
 			saveEnabledSearch();
 			_bEditing = false;
 		}
@@ -671,7 +671,7 @@ namespace IEULite
 		void loadEnabledSearch()
 		{
 			byte[]		dataEnabledSearch = new byte[0];
-			dataEnabledSearch = IEU_Preferences.sharedPreferences().loadData(CONNECCTIONLIST_KEY_PORT_ENABLEDSEARCH, dataEnabledSearch);
+			dataEnabledSearch = IEU_Preferences.sharedPreferences().loadData(CONNECTIONLIST_KEY_ENABLEDSEARCH, dataEnabledSearch);
 			if (0 != dataEnabledSearch.Length) {
 				IEU_ConnectionGroup[] allConnectionGroups = this.allConnectionGroups;
 				bool[] enableSearchArr = (bool[])IEU_Preferences.sharedPreferences().binaryToObject(dataEnabledSearch);
@@ -692,7 +692,7 @@ namespace IEULite
 				enableSearchArr[i] = connectionGroup.enabledSearch;
 			}
 			byte[] dataEnableSearch = IEU_Preferences.sharedPreferences().objectToBinary(enableSearchArr);
-			IEU_Preferences.sharedPreferences().saveData(CONNECCTIONLIST_KEY_PORT_ENABLEDSEARCH, dataEnableSearch);
+			IEU_Preferences.sharedPreferences().saveData(CONNECTIONLIST_KEY_ENABLEDSEARCH, dataEnableSearch);
 		}
 
 		const int	TYPE_ERROR = -1;
