@@ -1315,7 +1315,7 @@ namespace IEULite
             get
             {
                 uint lanType = (uint)attribute(SRH_LANTYPE);
-                string secure = (string)attribute(SRH_PIN_CODE);
+                string pinCode = (string)attribute(SRH_PIN_CODE);
 
                 string ssid = null, password = null;
                 if (SRCH_LANTYPE_WIRED != lanType)
@@ -1337,7 +1337,7 @@ namespace IEULite
 
                                     int pin;
                                     StringBuilder securityKey = new StringBuilder(36);
-                                    if (int.TryParse(secure, out pin) && IEU_EasyConnection.createSecurityKeyForDynamicPINLowLevel(securityKey, 36, ssid, pin) != 0)
+                                    if (int.TryParse(pinCode, out pin) && IEU_EasyConnection.createSecurityKeyForDynamicPINLowLevel(securityKey, 36, ssid, pin) != 0)
                                     {
                                         password = securityKey.ToString();
                                     }
@@ -1352,7 +1352,7 @@ namespace IEULite
                     }
                 }
 
-                return new IEU_ConnectonInfo(name, ipV4AddrStr, secure, ssid, password);
+                return new IEU_ConnectonInfo(name, ipV4AddrStr, pinCode, ssid, password);
 
             }    // get connectionInfo()
         }
