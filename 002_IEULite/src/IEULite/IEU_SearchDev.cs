@@ -986,9 +986,7 @@ namespace IEULite
                 IEU_DeviceSerializable[] deviceSerializableArray = (IEU_DeviceSerializable[])IEU_Preferences.sharedPreferences().binaryToObject(binary);
                 foreach (IEU_DeviceSerializable deviceSerializable in deviceSerializableArray)
                 {
-                    IEU_Device device = deviceSerializable.device;
-                    
-                    _favoriteDevices.Add(device);
+                    _favoriteDevices.Add(deviceSerializable.device);
                 }
             }
         }
@@ -1124,8 +1122,7 @@ namespace IEULite
                 IEU_DeviceSerializable[] deviceSerializableArray = (IEU_DeviceSerializable[])IEU_Preferences.sharedPreferences().binaryToObject(binary);
                 foreach (IEU_DeviceSerializable deviceSerializable in deviceSerializableArray)
                 {
-                    IEU_Device device = deviceSerializable.device;
-                    _historyDevices.Add(device);
+                    _historyDevices.Add(deviceSerializable.device);
                 }
             }
         }
