@@ -841,7 +841,7 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
             public  bool
                 didReceivePjcResult(IEU_PJCResult result)
             {
-                if (result.errorId == 1) {
+                if (result.errorId == PJC_TRUE) {
                 switch (result.functionId)
                 {
                       case IEU_PJCResult.FuncId.PJC_FNC_SET_VOLUME:
