@@ -49,7 +49,7 @@ namespace MultiPresenter.View.DisplayDevice
     }
     void MViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-      if (e.PropertyName == "Volume")
+      if (e.PropertyName == DeviceControlViewModel.VolumePropertyName)
       {
         this.VolumeSlider.Value = this.mViewModel.Volume;
       }
