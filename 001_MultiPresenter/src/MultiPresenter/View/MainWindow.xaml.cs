@@ -511,9 +511,9 @@ namespace MultiPresenter.View
             }
 
             this.mReconnectProjectors = args.Devices;
-            string format = String.Format(MultiPresenter.Properties.Resources.IDS_DISCONNECTED_DEVICE_MSG + Environment.NewLine + Environment.NewLine
+            string message = String.Format(MultiPresenter.Properties.Resources.IDS_DISCONNECTED_DEVICE_MSG + Environment.NewLine + Environment.NewLine
                 + MultiPresenter.Properties.Resources.IDS_CONFIRM_RECONNECT_MSG, typeString);
-            ShowReconnectConfirmDialog(format);
+            ShowReconnectConfirmDialog(message);
         }
 
         private void ShowReconnectConfirmDialog(string message)
@@ -1068,7 +1068,7 @@ namespace MultiPresenter.View
         /// <param name="e">イベントデータ</param>
         private void Window_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (UIGuildeVisible()) return;
+            if (UIGuideVisible()) return;
 
             // ドラッグ開始    
             Point ptEnd = e.GetPosition(null);
@@ -1141,7 +1141,7 @@ namespace MultiPresenter.View
             OpenPopup(current, view);
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btnQuit_Click(object sender, RoutedEventArgs e)
         {
             var manager = MP_IEUManager.SharedManager();
 
@@ -1236,10 +1236,10 @@ namespace MultiPresenter.View
             {
                 Left = 0;
             }
-            WpfScreen panel = WpfScreen.GetScreenFrom(this);
+            WpfScreen screen = WpfScreen.GetScreenFrom(this);
 
-            double maxRightPosition = panel.DeviceBounds.Right / ViewExtension.GetDpiScaleFactor(this).X;
-            double maxBottomPosition = panel.DeviceBounds.Bottom / ViewExtension.GetDpiScaleFactor(this).Y;
+            double maxRightPosition = screen.DeviceBounds.Right / ViewExtension.GetDpiScaleFactor(this).X;
+            double maxBottomPosition = screen.DeviceBounds.Bottom / ViewExtension.GetDpiScaleFactor(this).Y;
 
             if (bottom > maxBottomPosition)
             {
@@ -1438,7 +1438,7 @@ namespace MultiPresenter.View
         #endregion
 
         #region - Public methods -
-        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             ((App)Application.Current).OnKeyDown(e);
         }
@@ -1717,7 +1717,7 @@ namespace MultiPresenter.View
 
         private void UpdateUIGuideDimmerIfNeeds()
         {
-            bool guideDisplayed = UIGuildeVisible();
+            bool guideDisplayed = UIGuideVisible();
             Visibility hiddenVisibility = Visibility.Collapsed;
 
             var isConnected = MP_IEUManager.SharedManager().IsConnected;
@@ -1743,7 +1743,7 @@ namespace MultiPresenter.View
             DimmerQuit.Visibility = guideDisplayed ? btnQuit.Visibility : hiddenVisibility;
         }
 
-        private bool UIGuildeVisible()
+        private bool UIGuideVisible()
         {
             return UIGuidePanel.Visibility == Visibility.Visible;
         }
