@@ -803,13 +803,13 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
             public  bool
                 didLostAllDevices(int pjIndex,Boolean reasonPowerOff)
             {
-                IEU_Device[] lostedDevices = IEU_ITS.sharedITS().projectors;
+                IEU_Device[] lostDevices = IEU_ITS.sharedITS().projectors;
                 
                 IEU_ITS.sharedITS().removeAllDevices();
                 OnDidDisconnectFromAllProjectors();
                 UpdateAllUI();
                 
-                OnDidLostAllDevices(lostedDevices,reasonPowerOff);
+                OnDidLostAllDevices(lostDevices,reasonPowerOff);
             
                 return true;
             

@@ -14,11 +14,11 @@ namespace MultiPresenter.Manager
             {
                 var xmlString = new WebClientWithTimeout { Timeout = 10000 }
                     .DownloadString(@"http://updates.example/dl_service/data/multipresenter/multipresenter_version_windows.xml");
-                var versions = new XmlSerializer(typeof(VersionXml));
+                var serializer = new XmlSerializer(typeof(VersionXml));
                 using (var mem = new MemoryStream(Encoding.UTF8.GetBytes(xmlString)))
                 {
-                    var v1 = versions.Deserialize(mem) as VersionXml;
-                    var version = new Version(v1.appVersion);
+                    var versionXml = serializer.Deserialize(mem) as VersionXml;
+                    var version = new Version(versionXml.appVersion);
                     return version;
                 }
             }

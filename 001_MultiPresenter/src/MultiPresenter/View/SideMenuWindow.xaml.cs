@@ -84,13 +84,13 @@ namespace MultiPresenter.View
             if (msg == WM_MOVING) {
                 var pos = Win32API.GetCursorPosition();
                 var screen = WpfScreen.GetScreenFrom(pos);
-                var e = this.GetDpiScaleFactor();
+                var scaleFactor = this.GetDpiScaleFactor();
 
                 var newIsSnapToLeft = pos.X < (screen.DeviceBounds.Left + screen.DeviceBounds.Width / 2.0);
                 var isSnapToLeftChanged = this.SnapToLeft != newIsSnapToLeft;
                 this.SnapToLeft = newIsSnapToLeft;
 
-                var requestedWidth = (Width * e.X);
+                var requestedWidth = (Width * scaleFactor.X);
 
                 var rect = (Win32API.RECT)Marshal.PtrToStructure(lParam, typeof(Win32API.RECT));
                 if (SnapToLeft) {

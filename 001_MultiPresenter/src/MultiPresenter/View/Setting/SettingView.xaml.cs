@@ -17,12 +17,12 @@ namespace MultiPresenter.View.Setting
         {
             InitializeComponent();
 
-            var n = RuntimeStatusManager.SharedManager().SettingTabIndex;
-            var rs = this.panelTabs.Children.OfType<RadioButton>();
-            if (n < rs.Count()) {
-                rs.ElementAt(n).IsChecked = true;
-            } else if (rs.Any()) {
-                rs.First().IsChecked = true;
+            var index = RuntimeStatusManager.SharedManager().SettingTabIndex;
+            var buttons = this.panelTabs.Children.OfType<RadioButton>();
+            if (index < buttons.Count()) {
+                buttons.ElementAt(index).IsChecked = true;
+            } else if (buttons.Any()) {
+                buttons.First().IsChecked = true;
             }
         }
 

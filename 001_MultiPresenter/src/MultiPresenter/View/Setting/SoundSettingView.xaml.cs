@@ -57,7 +57,7 @@ namespace MultiPresenter.View.Setting
       this.ChangeLatency( ( (Slider)sender ).Value );
     }
 
-    private void ChangeLatency(double volume)
+    private void ChangeLatency(double latency)
     {
       if (this.mIsLoading)
       {
@@ -70,7 +70,7 @@ namespace MultiPresenter.View.Setting
         return;
       }
 
-      viewModel.LatencyValue = (int)volume;
+      viewModel.LatencyValue = (int)latency;
     }
   }
 }

@@ -106,9 +106,9 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView
                 {
                     return;
                 }
-                int index = SelectedDevice.sourceTypeAtIndex(SourceCollection.IndexOf(value));
+                int sourceType = SelectedDevice.sourceTypeAtIndex(SourceCollection.IndexOf(value));
 
-                bool result = MP_IEUManager.SharedManager().SelectSourceType(index, SelectedDevice);
+                bool result = MP_IEUManager.SharedManager().SelectSourceType(sourceType, SelectedDevice);
 
                 if (result)
                 {
