@@ -48,7 +48,7 @@ namespace MultiPresenter.View.Dialog
             {
                 btn.Visibility = Visibility.Visible;
             }
-            ((App)App.Current).ShowUIGuideEvent += SelectDeviceListViewModel_ShowUIGuideEvent;
+            ((App)App.Current).ShowUIGuideEvent += App_ShowUIGuideEvent;
         }
 
         private void ShowUIGuide()
@@ -59,10 +59,10 @@ namespace MultiPresenter.View.Dialog
 
         private void IPAddressInputDialog_Unloaded(object sender, RoutedEventArgs e)
         {
-            ((App)App.Current).ShowUIGuideEvent -= SelectDeviceListViewModel_ShowUIGuideEvent;
+            ((App)App.Current).ShowUIGuideEvent -= App_ShowUIGuideEvent;
         }
 
-        private void SelectDeviceListViewModel_ShowUIGuideEvent(object sender, EventArgs e)
+        private void App_ShowUIGuideEvent(object sender, EventArgs e)
         {
             ((App)App.Current).ShowUIGuide(App.GuideType.IP_ADDRESS, true);
             ShowUIGuide();

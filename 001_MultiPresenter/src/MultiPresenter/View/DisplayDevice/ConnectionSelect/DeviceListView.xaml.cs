@@ -31,7 +31,7 @@ namespace MultiPresenter.View.DisplayDevice.ConnectionSelect
                     if (vm.ListType == SelectDeviceListViewModel.eListType.NormalSelect)
                     {
                         ((App)App.Current).ShowUIGuide(App.GuideType.SELECT_DEVICE, false);
-                        ((App)App.Current).ShowUIGuideEvent += SelectDeviceListViewModel_ShowUIGuideEvent;
+                        ((App)App.Current).ShowUIGuideEvent += App_ShowUIGuideEvent;
                     }
                     var p = this.FindAncestor<DisplayDeviceView>();
                     p.UpdateShowUIGuideButtonState();
@@ -39,12 +39,12 @@ namespace MultiPresenter.View.DisplayDevice.ConnectionSelect
                 this.Unloaded += (s, arg) =>
                 {
                     vm.UnloadedCommand.Execute(this);
-                    ((App)App.Current).ShowUIGuideEvent -= SelectDeviceListViewModel_ShowUIGuideEvent;
+                    ((App)App.Current).ShowUIGuideEvent -= App_ShowUIGuideEvent;
                 };
             }
         }
 
-        private void SelectDeviceListViewModel_ShowUIGuideEvent(object sender, EventArgs e)
+        private void App_ShowUIGuideEvent(object sender, EventArgs e)
         {
             if (listBox.Items.Count > 0)
             {

@@ -690,7 +690,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
             searchManager.StartSelectSearch();
             App app = Application.Current as App;
             app.ShowUIGuide(App.GuideType.PIN_CODE, false);
-            app.ShowUIGuideEvent += SelectDeviceListViewModel_ShowUIGuideEvent;
+            app.ShowUIGuideEvent += App_ShowUIGuideEvent;
         }
 
         /**
@@ -698,7 +698,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
          * @param sender sender
          * @param e eventargs
          */
-        void SelectDeviceListViewModel_ShowUIGuideEvent(object sender, EventArgs e)
+        void App_ShowUIGuideEvent(object sender, EventArgs e)
         {
             App app = Application.Current as App;
             app.ShowUIGuide(App.GuideType.PIN_CODE, true);
@@ -712,7 +712,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
             CloseConnectionDialog(false);
             EndObserver();
             App app = Application.Current as App;
-            app.ShowUIGuideEvent -= SelectDeviceListViewModel_ShowUIGuideEvent;
+            app.ShowUIGuideEvent -= App_ShowUIGuideEvent;
         }
 
         #region public methods
