@@ -54,7 +54,7 @@ namespace MultiPresenter.View.DisplayDevice
     {
       if (this.mReloadAnimation != null)
       {
-        this.mReloadAnimation.Begin( this.button, true );
+        this.mReloadAnimation.Begin( this.btnReload, true );
       }
     }
 
@@ -62,7 +62,7 @@ namespace MultiPresenter.View.DisplayDevice
     {
       if (this.mReloadAnimation != null)
       {
-        this.mReloadAnimation.Stop( this.button );
+        this.mReloadAnimation.Stop( this.btnReload );
       }
     }
 
