@@ -569,9 +569,9 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
 
         /**
          * Show message dialog.
-         * @param mesasge messge
+         * @param message message
          */
-        private void ShowMessageDialog(string mesasge)
+        private void ShowMessageDialog(string message)
         {
             MainWindow window = Application.Current.MainWindow as MainWindow;
             OKCancelDialog dialog = new OKCancelDialog();
@@ -579,13 +579,13 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
             dialog.Center = window.GetPopupCenter();
             dialog.ShowCancel = false;
             dialog.ShowInTaskbar = false;
-            dialog.Message = mesasge;
+            dialog.Message = message;
             dialog.ShowDialog();
         }
 
         /**
          * Close connection dialog.
-         * @param cancled closed by cancel
+         * @param canceled closed by cancel
          */
         private void CloseConnectionDialog(bool canceled)
         {
