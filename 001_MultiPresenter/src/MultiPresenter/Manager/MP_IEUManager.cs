@@ -337,8 +337,7 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
             }
 
             public bool UpdateAllDevicesInfo() {
-                IEU_Device[] dv = IEU_ITS.sharedITS().projectors;
-                IEU_PJC.sharedPJC().send_GetDevicesInfo(this, dv);
+                IEU_PJC.sharedPJC().send_GetDevicesInfo(this, IEU_ITS.sharedITS().projectors);
                 return true;
             }
 

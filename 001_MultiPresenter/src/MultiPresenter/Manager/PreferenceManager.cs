@@ -91,8 +91,7 @@ namespace MultiPresenter.Manager
             {
                 try
                 {
-                    Point pos = Point.Parse(Properties.Settings.Default.WindowPosition);
-                    return pos;
+                    return Point.Parse(Properties.Settings.Default.WindowPosition);
                 }
                 catch (Exception)
                 {

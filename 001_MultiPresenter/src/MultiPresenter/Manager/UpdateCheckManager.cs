@@ -18,8 +18,7 @@ namespace MultiPresenter.Manager
                 using (var mem = new MemoryStream(Encoding.UTF8.GetBytes(xmlString)))
                 {
                     var versionXml = serializer.Deserialize(mem) as VersionXml;
-                    var version = new Version(versionXml.appVersion);
-                    return version;
+                    return new Version(versionXml.appVersion);
                 }
             }
             catch (System.Exception)
