@@ -123,8 +123,7 @@ namespace MultiPresenter.View
             // 終了時に位置情報を保存
             Win32API.WINDOWPLACEMENT placement;
             Win32API.GetWindowPlacement(new WindowInteropHelper(this).Handle, out placement);
-            Point p = new Point(placement.normalPosition.Left, placement.normalPosition.Top);
-            PreferenceManager.SharedPreference().WindowPosition = p;
+            PreferenceManager.SharedPreference().WindowPosition = new Point(placement.normalPosition.Left, placement.normalPosition.Top);
             PreferenceManager.SharedPreference().Save();
         }
 
@@ -443,8 +442,7 @@ namespace MultiPresenter.View
                 else if (mConnectingDeviceTypeArray != null &&
                     mConnectingDeviceTypeArray.Length == 1)
                 {
-                    var t = mConnectingDeviceTypeArray.First();
-                    switch (t)
+                    switch (mConnectingDeviceTypeArray.First())
                     {
                         case IEU_DeviceType.IEU_TYPE_PROJECTOR:
                             typeString = MultiPresenter.Properties.Resources.IDS_DEVICE_TYPE_PROJECTOR;
@@ -866,8 +864,7 @@ namespace MultiPresenter.View
             {
                 var hasQualityError = (manager.ConnectionQuality < 5);
                 int signalLevel = MP_SearchManager.SharedManager().CurrentSignalLevel;
-                var state = manager.ConnectionState;
-                switch (state)
+                switch (manager.ConnectionState)
                 {
                     case IEU_ITS.CONNECTION_STATE.ITS_CONNECTION_STATE_DISCONNECTED:
                         imageSignalLevel.Visibility = Visibility.Collapsed;
@@ -1137,8 +1134,7 @@ namespace MultiPresenter.View
                     button.IsChecked = false;
             }
 
-            var view = new DisplayDeviceView();
-            OpenPopup(current, view);
+            OpenPopup(current, new DisplayDeviceView());
         }
 
         private void btnQuit_Click(object sender, RoutedEventArgs e)
@@ -1146,8 +1142,7 @@ namespace MultiPresenter.View
             var manager = MP_IEUManager.SharedManager();
 
             // 終了確認
-            var connected = manager.IsConnected;
-            var hasPowerOff = connected && manager.IsAvailableToPowerOff;
+            var hasPowerOff = manager.IsConnected && manager.IsAvailableToPowerOff;
 
             // Main Windowにフォーカスを取りにきている
             if (Application.Current.MainWindow != null)
@@ -1394,8 +1389,7 @@ namespace MultiPresenter.View
                 return;
             }
 
-            var view = new SettingView();
-            OpenPopup(current, view);
+            OpenPopup(current, new SettingView());
         }
 
         private void btnQRCode_CheckChanged(object sender, RoutedEventArgs e)
@@ -1419,8 +1413,7 @@ namespace MultiPresenter.View
                     button.IsChecked = false;
             }
 
-            var view = new View.QR.QRCodeView();
-            OpenPopup(current, view);
+            OpenPopup(current, new View.QR.QRCodeView());
         }
 
         private void ShowQRCodeIfAvailable()
@@ -1597,8 +1590,7 @@ namespace MultiPresenter.View
             {
                 ratio = 0.5;
             }
-            var top = screen.WorkingArea.Height / dpiScale.Y * ratio - sideMenuWindow.Height / 2;
-            sideMenuWindow.Top = top;
+            sideMenuWindow.Top = screen.WorkingArea.Height / dpiScale.Y * ratio - sideMenuWindow.Height / 2;
             if (snapLeft)
             {
                 sideMenuWindow.Left = screen.DeviceBounds.Left / dpiScale.X;
