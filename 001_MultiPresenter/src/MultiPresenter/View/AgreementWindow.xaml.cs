@@ -46,16 +46,14 @@ namespace MultiPresenter.View
         {
             PreferenceManager.SharedPreference().UserAcceptedToEula = true;
             PreferenceManager.SharedPreference().Save();
-            var win = new MainWindow();
-            win.Show();
+            new MainWindow().Show();
             mShutdownOnClose = false;
             Close();
         }
 
         private void SetEulaText()
         {
-            var filename = this.GetEulaFileName();
-            var resource = Application.GetResourceStream(new Uri("/Eula/" + filename, UriKind.Relative));
+            var resource = Application.GetResourceStream(new Uri("/Eula/" + this.GetEulaFileName(), UriKind.Relative));
             EulaTextBlock.Selection.Load(resource.Stream, System.Windows.DataFormats.Rtf);
             resource.Stream.Dispose();
         }

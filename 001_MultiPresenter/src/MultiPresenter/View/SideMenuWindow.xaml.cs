@@ -120,9 +120,8 @@ namespace MultiPresenter.View
         }
         private void SetTopMost()
         {
-            var handle = new WindowInteropHelper(this).Handle;
             Win32API.SetWindowPos(
-                handle,
+                new WindowInteropHelper(this).Handle,
                 HWND.TopMost,
                 0,
                 0,

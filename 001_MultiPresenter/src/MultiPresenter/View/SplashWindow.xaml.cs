@@ -48,11 +48,9 @@ namespace MultiPresenter.View
 
             // 利用規約の同意状態を確認
             if (PreferenceManager.SharedPreference().UserAcceptedToEula) {
-                var window = new MainWindow();
-                window.Show();
+                new MainWindow().Show();
             } else {
-                var window = new AgreementWindow();
-                window.Show();
+                new AgreementWindow().Show();
             }
 
             this.Close();

@@ -39,8 +39,7 @@ namespace MultiPresenter.View.DisplayDevice
     {
       this.mViewModel.LoadedCommand.Execute( null );
 
-      DisplayDeviceView parent = this.FindAncestor<DisplayDeviceView>();
-      parent.UpdateShowUIGuideButtonState();
+      this.FindAncestor<DisplayDeviceView>().UpdateShowUIGuideButtonState();
     }
 
     void DeviceView_Unloaded(object sender, RoutedEventArgs e)

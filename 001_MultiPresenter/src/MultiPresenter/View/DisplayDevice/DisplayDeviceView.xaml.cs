@@ -61,8 +61,7 @@ namespace MultiPresenter.View.DisplayDevice
       // 選択したタブを保存する
       if (this.panelTabs.Children.Contains( radioButton ))
       {
-        int index = this.panelTabs.Children.IndexOf( radioButton );
-        RuntimeStatusManager.SharedManager().TargetDeviceTabIndex = index;
+        RuntimeStatusManager.SharedManager().TargetDeviceTabIndex = this.panelTabs.Children.IndexOf( radioButton );
       }
     }
 

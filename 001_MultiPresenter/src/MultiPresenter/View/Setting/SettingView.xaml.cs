@@ -60,8 +60,7 @@ namespace MultiPresenter.View.Setting
 
             var buttons = this.panelTabs.Children.OfType<RadioButton>().ToList();
             if (buttons.Contains(radioButton)) {
-                var n = buttons.IndexOf(radioButton);
-                RuntimeStatusManager.SharedManager().SettingTabIndex = n;
+                RuntimeStatusManager.SharedManager().SettingTabIndex = buttons.IndexOf(radioButton);
             }
 
         }

@@ -33,8 +33,7 @@ namespace MultiPresenter.View.DisplayDevice.ConnectionSelect
                         ((App)App.Current).ShowUIGuide(App.GuideType.SELECT_DEVICE, false);
                         ((App)App.Current).ShowUIGuideEvent += App_ShowUIGuideEvent;
                     }
-                    var p = this.FindAncestor<DisplayDeviceView>();
-                    p.UpdateShowUIGuideButtonState();
+                    this.FindAncestor<DisplayDeviceView>().UpdateShowUIGuideButtonState();
                 };
                 this.Unloaded += (s, arg) =>
                 {

@@ -58,8 +58,7 @@ namespace MultiPresenter.View.DisplayDevice.ConnectionSelect
             {
                 ipcView.Loaded();
                 // Show guide button
-                var dispDevView = this.FindAncestor<DisplayDeviceView>();
-                dispDevView?.UpdateShowUIGuideButtonState();
+                this.FindAncestor<DisplayDeviceView>()?.UpdateShowUIGuideButtonState();
             }
         }
 
