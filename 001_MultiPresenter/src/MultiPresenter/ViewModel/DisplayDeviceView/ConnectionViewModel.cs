@@ -485,8 +485,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView
 
         private void ExecuteStartSearchCommand(object obj)
         {
-            SelectDeviceListViewModel viewModel = ContentView?.DataContext as SelectDeviceListViewModel;
-            viewModel?.StartSearchCommand.Execute(obj);
+            (ContentView?.DataContext as SelectDeviceListViewModel)?.StartSearchCommand.Execute(obj);
         }
 
         private ICommand _editUserNameCommand;
@@ -665,8 +664,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView
 
         private int GetSelectedDeviceCount()
         {
-            IEU_Device[] devices = GetSelectedDevices();
-            return devices.Count();
+            return GetSelectedDevices().Count();
         }
 
         private bool GetIsMultiSelectionMode()
@@ -754,8 +752,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView
 
             if (PINCodeButtonSelected == true)
             {
-                PINCodeViewModel viewModel = ContentView?.DataContext as PINCodeViewModel;
-                viewModel?.didChangeIpAddress();
+                (ContentView?.DataContext as PINCodeViewModel)?.didChangeIpAddress();
             }
             else
             {

@@ -337,8 +337,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
             {
                 Application.Current.MainWindow.Focus();
             }
-            string message = String.Format(Resources.IDS_NOT_RESTORED_NETWORK_ERR_MSG, args.SSID);
-            ShowMessageDialog(message);
+            ShowMessageDialog(String.Format(Resources.IDS_NOT_RESTORED_NETWORK_ERR_MSG, args.SSID));
         }
         #endregion
         #region functions
@@ -413,8 +412,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
                     dialog.ShowDialog();
                     if(dialog.SelectedDevice != null)
                     {
-                        App app = Application.Current as App;
-                        app.ConnectToDevices(new IEU_Device[]{dialog.SelectedDevice});
+                        (Application.Current as App).ConnectToDevices(new IEU_Device[]{dialog.SelectedDevice});
                     }
                     ClearPINCode();
                 }
@@ -555,8 +553,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
                         //既に取得してあるデバイスを取得しなおす。
                         //スキャンが終了していなければ、ここではデバイスは見つからない
                         IEU_Device[] foundDevices = MP_SearchManager.SharedManager().FoundDevicesWithPIN(this.PINCode);
-                        App app = Application.Current as App;
-                        app.ConnectToDevices(foundDevices);
+                        (Application.Current as App).ConnectToDevices(foundDevices);
                     }
                 }
             }
@@ -686,8 +683,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
         public void Loaded()
         {
             StartupObserver();
-            MP_SearchManager searchManager = MP_SearchManager.SharedManager();
-            searchManager.StartSelectSearch();
+            MP_SearchManager.SharedManager().StartSelectSearch();
             App app = Application.Current as App;
             app.ShowUIGuide(App.GuideType.PIN_CODE, false);
             app.ShowUIGuideEvent += App_ShowUIGuideEvent;
@@ -700,8 +696,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
          */
         void App_ShowUIGuideEvent(object sender, EventArgs e)
         {
-            App app = Application.Current as App;
-            app.ShowUIGuide(App.GuideType.PIN_CODE, true);
+            (Application.Current as App).ShowUIGuide(App.GuideType.PIN_CODE, true);
         }
 
         /**
@@ -711,8 +706,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView.ConnectionSelect
         {
             CloseConnectionDialog(false);
             EndObserver();
-            App app = Application.Current as App;
-            app.ShowUIGuideEvent -= App_ShowUIGuideEvent;
+            (Application.Current as App).ShowUIGuideEvent -= App_ShowUIGuideEvent;
         }
 
         #region public methods
