@@ -535,7 +535,7 @@ namespace MultiPresenter.ViewModel.DisplayDeviceView
             {
                 if (ContentView is DeviceListView && ContentView.DataContext is SelectDeviceListViewModel)
                 {
-                    ((ContentView as DeviceListView).DataContext as SelectDeviceListViewModel).ConnectToDevices();
+                    (ContentView.DataContext as SelectDeviceListViewModel).ConnectToDevices();
                 }
             }
         }
