@@ -15,7 +15,7 @@ namespace MultiPresenter.Tests
 {
     public class FoundationTests
     {
-        // Jobs 1/21/22: what is saved comes back from the store, not from memory; each UI guide keeps its own flag.
+        // What is saved comes back from the store, not from memory; each UI guide keeps its own flag.
         [Fact]
         public void PreferencesSavedAreReadBack()
         {
@@ -46,7 +46,7 @@ namespace MultiPresenter.Tests
                 Assert.Single(Enum.GetValues(typeof(App.GuideType)).Cast<App.GuideType>().Where(pref.IsShowedUIGuide)));
         }
 
-        // Job 19: the version of the served file; null when the server can't be reached.
+        // The version of the served file; null when the server can't be reached.
         // The stand-in file is served on 127.0.0.1 as the proxy, so the code's own address is never contacted.
         // (Mono's HttpListener matches the proxied request's host against its prefix, so a plain socket serves it.)
         [Fact]
@@ -90,7 +90,7 @@ namespace MultiPresenter.Tests
             }
         }
 
-        // Job 12: the device's web page uses the HTTP port of the preferences.
+        // The device's web page uses the HTTP port of the preferences.
         [Fact]
         public void WebSharingUrlOfAddress()
         {
@@ -98,7 +98,7 @@ namespace MultiPresenter.Tests
             Assert.Equal("http://127.0.1.10:8080/", IEUDeviceUtil.GetWebSharingUrl("127.0.1.10"));
         }
 
-        // Jobs 4/7: ticking a device in the list selects it for connection; starring it makes it a favourite.
+        // Ticking a device in the list selects it for connection; starring it makes it a favourite.
         [Fact]
         public void ListItemsReachSelectionAndFavourites()
         {

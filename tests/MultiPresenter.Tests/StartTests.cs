@@ -8,7 +8,7 @@ namespace MultiPresenter.Tests
 {
     public class StartTests
     {
-        // Job 1: AgreementWindow loads "/Eula/<lang>_eulaMultiPresenterD.rtf" for each language it picks; a missing one is a null stream.
+        // AgreementWindow loads "/Eula/<lang>_eulaMultiPresenterD.rtf" for each language it picks; a missing one is a null stream.
         [Fact]
         public void EulaOfEachLanguageIsAnRtfResource()
         {

@@ -14,7 +14,7 @@ namespace MultiPresenter.Tests
     // The popups' view models that load under Mono, down to the SDK and the stand-in engine.
     public class ViewModelTests
     {
-        // Job 5: the PIN tab's keypad shows each digit, clears and deletes; the fourth digit starts the
+        // The PIN tab's keypad shows each digit, clears and deletes; the fourth digit starts the
         // check (InputPINCodeDidEnd), which goes on to a dialog (WPF: its types fail to load under Mono).
         [Fact]
         public void PinKeypadEntersClearsDeletesAndChecksTheFourthDigit()
@@ -41,7 +41,7 @@ namespace MultiPresenter.Tests
             Assert.Equal("8", vm.PINDigit4);
         }
 
-        // Job 17: picture, sound and search settings reach the SDK and are read back from it.
+        // Picture, sound and search settings reach the SDK and are read back from it.
         [Fact]
         public void SettingsReachTheSdkAndAreReadBack()
         {
@@ -74,7 +74,7 @@ namespace MultiPresenter.Tests
             }
         }
 
-        // Job 6: the connection list dialog edits the list, exports it to an .ncp file and imports it
+        // The connection list dialog edits the list, exports it to an .ncp file and imports it
         // back; a file that can't be read or holds no list reports the failure and leaves the list as it was.
         [Fact]
         public void ConnectionListDialogExportsAndImportsNcpFile()
