@@ -309,20 +309,17 @@ namespace MultiPresenter.Manager
 
         public bool ChangeNetworkWithPIN(string pinCode)
         {
-            var easyConnection = IEU_EasyConnection.sharedEasyConnection();
-            return easyConnection.changeNetworkWithPIN(pinCode);
+            return IEU_EasyConnection.sharedEasyConnection().changeNetworkWithPIN(pinCode);
         }
 
         public bool CancelToChangeNetwork()
         {
-            var easyConnection = IEU_EasyConnection.sharedEasyConnection();
-            return easyConnection.cancelToChangeNetwork();
+            return IEU_EasyConnection.sharedEasyConnection().cancelToChangeNetwork();
         }
 
         public bool SetEasyConnectionPassword(string password)
         {
-            var easyConnection = IEU_EasyConnection.sharedEasyConnection();
-            return easyConnection.setPassword(password);
+            return IEU_EasyConnection.sharedEasyConnection().setPassword(password);
         }
         #endregion
 

@@ -106,8 +106,7 @@ namespace MultiPresenter.View.DisplayDevice
 
     private void BtnShowUIGuide_Click(object sender, RoutedEventArgs e)
     {
-      App app = (App)System.Windows.Application.Current;
-      app.ShowUIGuideButtonClicked();
+      ((App)System.Windows.Application.Current).ShowUIGuideButtonClicked();
     }
   }
 }
