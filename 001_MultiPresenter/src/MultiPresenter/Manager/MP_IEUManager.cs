@@ -337,8 +337,7 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
             }
 
             public bool UpdateAllDevicesInfo() {
-                IEU_Device[] dv = IEU_ITS.sharedITS().projectors;
-                IEU_PJC.sharedPJC().send_GetDevicesInfo(this, dv);
+                IEU_PJC.sharedPJC().send_GetDevicesInfo(this, IEU_ITS.sharedITS().projectors);
                 return true;
             }
 
@@ -803,13 +802,13 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
             public  bool
                 didLostAllDevices(int pjIndex,Boolean reasonPowerOff)
             {
-                IEU_Device[] lostedDevices = IEU_ITS.sharedITS().projectors;
+                IEU_Device[] lostDevices = IEU_ITS.sharedITS().projectors;
                 
                 IEU_ITS.sharedITS().removeAllDevices();
                 OnDidDisconnectFromAllProjectors();
                 UpdateAllUI();
                 
-                OnDidLostAllDevices(lostedDevices,reasonPowerOff);
+                OnDidLostAllDevices(lostDevices,reasonPowerOff);
             
                 return true;
             
@@ -841,7 +840,7 @@ public class MP_IEUManager:IEU_ITSDelegate, IEU_PJCDelegate
             public  bool
                 didReceivePjcResult(IEU_PJCResult result)
             {
-                if (result.errorId == 1) {
+                if (result.errorId == PJC_TRUE) {
                 switch (result.functionId)
                 {
                       case IEU_PJCResult.FuncId.PJC_FNC_SET_VOLUME:

@@ -123,8 +123,7 @@ namespace MultiPresenter.View
             // 終了時に位置情報を保存
             Win32API.WINDOWPLACEMENT placement;
             Win32API.GetWindowPlacement(new WindowInteropHelper(this).Handle, out placement);
-            Point p = new Point(placement.normalPosition.Left, placement.normalPosition.Top);
-            PreferenceManager.SharedPreference().WindowPosition = p;
+            PreferenceManager.SharedPreference().WindowPosition = new Point(placement.normalPosition.Left, placement.normalPosition.Top);
             PreferenceManager.SharedPreference().Save();
         }
 
@@ -443,8 +442,7 @@ namespace MultiPresenter.View
                 else if (mConnectingDeviceTypeArray != null &&
                     mConnectingDeviceTypeArray.Length == 1)
                 {
-                    var t = mConnectingDeviceTypeArray.First();
-                    switch (t)
+                    switch (mConnectingDeviceTypeArray.First())
                     {
                         case IEU_DeviceType.IEU_TYPE_PROJECTOR:
                             typeString = MultiPresenter.Properties.Resources.IDS_DEVICE_TYPE_PROJECTOR;
@@ -511,9 +509,9 @@ namespace MultiPresenter.View
             }
 
             this.mReconnectProjectors = args.Devices;
-            string format = String.Format(MultiPresenter.Properties.Resources.IDS_DISCONNECTED_DEVICE_MSG + Environment.NewLine + Environment.NewLine
+            string message = String.Format(MultiPresenter.Properties.Resources.IDS_DISCONNECTED_DEVICE_MSG + Environment.NewLine + Environment.NewLine
                 + MultiPresenter.Properties.Resources.IDS_CONFIRM_RECONNECT_MSG, typeString);
-            ShowReconnectConfirmDialog(format);
+            ShowReconnectConfirmDialog(message);
         }
 
         private void ShowReconnectConfirmDialog(string message)
@@ -866,8 +864,7 @@ namespace MultiPresenter.View
             {
                 var hasQualityError = (manager.ConnectionQuality < 5);
                 int signalLevel = MP_SearchManager.SharedManager().CurrentSignalLevel;
-                var state = manager.ConnectionState;
-                switch (state)
+                switch (manager.ConnectionState)
                 {
                     case IEU_ITS.CONNECTION_STATE.ITS_CONNECTION_STATE_DISCONNECTED:
                         imageSignalLevel.Visibility = Visibility.Collapsed;
@@ -1068,7 +1065,7 @@ namespace MultiPresenter.View
         /// <param name="e">イベントデータ</param>
         private void Window_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (UIGuildeVisible()) return;
+            if (UIGuideVisible()) return;
 
             // ドラッグ開始    
             Point ptEnd = e.GetPosition(null);
@@ -1137,17 +1134,15 @@ namespace MultiPresenter.View
                     button.IsChecked = false;
             }
 
-            var view = new DisplayDeviceView();
-            OpenPopup(current, view);
+            OpenPopup(current, new DisplayDeviceView());
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btnQuit_Click(object sender, RoutedEventArgs e)
         {
             var manager = MP_IEUManager.SharedManager();
 
             // 終了確認
-            var connected = manager.IsConnected;
-            var hasPowerOff = connected && manager.IsAvailableToPowerOff;
+            var hasPowerOff = manager.IsConnected && manager.IsAvailableToPowerOff;
 
             // Main Windowにフォーカスを取りにきている
             if (Application.Current.MainWindow != null)
@@ -1236,10 +1231,10 @@ namespace MultiPresenter.View
             {
                 Left = 0;
             }
-            WpfScreen panel = WpfScreen.GetScreenFrom(this);
+            WpfScreen screen = WpfScreen.GetScreenFrom(this);
 
-            double maxRightPosition = panel.DeviceBounds.Right / ViewExtension.GetDpiScaleFactor(this).X;
-            double maxBottomPosition = panel.DeviceBounds.Bottom / ViewExtension.GetDpiScaleFactor(this).Y;
+            double maxRightPosition = screen.DeviceBounds.Right / ViewExtension.GetDpiScaleFactor(this).X;
+            double maxBottomPosition = screen.DeviceBounds.Bottom / ViewExtension.GetDpiScaleFactor(this).Y;
 
             if (bottom > maxBottomPosition)
             {
@@ -1394,8 +1389,7 @@ namespace MultiPresenter.View
                 return;
             }
 
-            var view = new SettingView();
-            OpenPopup(current, view);
+            OpenPopup(current, new SettingView());
         }
 
         private void btnQRCode_CheckChanged(object sender, RoutedEventArgs e)
@@ -1419,8 +1413,7 @@ namespace MultiPresenter.View
                     button.IsChecked = false;
             }
 
-            var view = new View.QR.QRCodeView();
-            OpenPopup(current, view);
+            OpenPopup(current, new View.QR.QRCodeView());
         }
 
         private void ShowQRCodeIfAvailable()
@@ -1438,7 +1431,7 @@ namespace MultiPresenter.View
         #endregion
 
         #region - Public methods -
-        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             ((App)Application.Current).OnKeyDown(e);
         }
@@ -1597,8 +1590,7 @@ namespace MultiPresenter.View
             {
                 ratio = 0.5;
             }
-            var top = screen.WorkingArea.Height / dpiScale.Y * ratio - sideMenuWindow.Height / 2;
-            sideMenuWindow.Top = top;
+            sideMenuWindow.Top = screen.WorkingArea.Height / dpiScale.Y * ratio - sideMenuWindow.Height / 2;
             if (snapLeft)
             {
                 sideMenuWindow.Left = screen.DeviceBounds.Left / dpiScale.X;
@@ -1717,7 +1709,7 @@ namespace MultiPresenter.View
 
         private void UpdateUIGuideDimmerIfNeeds()
         {
-            bool guideDisplayed = UIGuildeVisible();
+            bool guideDisplayed = UIGuideVisible();
             Visibility hiddenVisibility = Visibility.Collapsed;
 
             var isConnected = MP_IEUManager.SharedManager().IsConnected;
@@ -1743,7 +1735,7 @@ namespace MultiPresenter.View
             DimmerQuit.Visibility = guideDisplayed ? btnQuit.Visibility : hiddenVisibility;
         }
 
-        private bool UIGuildeVisible()
+        private bool UIGuideVisible()
         {
             return UIGuidePanel.Visibility == Visibility.Visible;
         }

@@ -39,8 +39,7 @@ namespace MultiPresenter.View.DisplayDevice
     {
       this.mViewModel.LoadedCommand.Execute( null );
 
-      DisplayDeviceView parent = this.FindAncestor<DisplayDeviceView>();
-      parent.UpdateShowUIGuideButtonState();
+      this.FindAncestor<DisplayDeviceView>().UpdateShowUIGuideButtonState();
     }
 
     void DeviceView_Unloaded(object sender, RoutedEventArgs e)
@@ -49,7 +48,7 @@ namespace MultiPresenter.View.DisplayDevice
     }
     void MViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-      if (e.PropertyName == "Volume")
+      if (e.PropertyName == DeviceControlViewModel.VolumePropertyName)
       {
         this.VolumeSlider.Value = this.mViewModel.Volume;
       }

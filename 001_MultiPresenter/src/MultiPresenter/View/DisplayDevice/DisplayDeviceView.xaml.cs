@@ -61,8 +61,7 @@ namespace MultiPresenter.View.DisplayDevice
       // 選択したタブを保存する
       if (this.panelTabs.Children.Contains( radioButton ))
       {
-        int index = this.panelTabs.Children.IndexOf( radioButton );
-        RuntimeStatusManager.SharedManager().TargetDeviceTabIndex = index;
+        RuntimeStatusManager.SharedManager().TargetDeviceTabIndex = this.panelTabs.Children.IndexOf( radioButton );
       }
     }
 
@@ -107,8 +106,7 @@ namespace MultiPresenter.View.DisplayDevice
 
     private void BtnShowUIGuide_Click(object sender, RoutedEventArgs e)
     {
-      App app = (App)System.Windows.Application.Current;
-      app.ShowUIGuideButtonClicked();
+      ((App)System.Windows.Application.Current).ShowUIGuideButtonClicked();
     }
   }
 }
